@@ -1,0 +1,15 @@
+using System;
+
+
+namespace IPTranslator
+{
+	public class SegmentEventArgs : EventArgs
+	{
+		public string SegId { get; }
+
+		public SegmentEventArgs(string segId)
+		{
+			this.SegId = segId;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+using System.Net;
+
+namespace IPTranslator.Client {
+    public class TlsVersion {
+        public const SecurityProtocolType Current = SecurityProtocolType.Tls12;
+    }
+}

@@ -1,0 +1,9 @@
+namespace IPTranslator.Client.UI
+{
+    public enum DictionaryEntryAction
+    {
+        New,
+        Add,
+        Remove,
+    }
+}

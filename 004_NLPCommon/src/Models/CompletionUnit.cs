@@ -1,0 +1,9 @@
+namespace NLP.Common.Models
+{
+    public enum CompletionUnit
+    {
+        Word,
+        Segment,
+        Full
+    }
+}

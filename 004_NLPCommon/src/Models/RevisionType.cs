@@ -1,0 +1,8 @@
+namespace NLP.Common.Models
+{
+    public enum RevisionType
+    {
+        Add,
+        Remove
+    }
+}

@@ -1,0 +1,11 @@
+namespace NLP.Common.Models
+{
+    public enum Stage
+    {
+        None,
+        Disapproved,
+        Machine,
+        Human,
+        Approved
+    }
+}

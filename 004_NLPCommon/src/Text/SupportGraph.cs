@@ -1,0 +1,192 @@
+using Serilog;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+
+namespace NLP.Common.Text
+{
+    public class SupportGraph 
+    {
+        private bool stemErrorLogged=false;
+        public Dictionary<string, List<string>> Nodes { get; }
+        public ConcurrentDictionary<string, List<string>> Edges { get; }
+        public IReadOnlyDictionary<string, double> WordWeights { get; }
+        public Stemmer Stemmer { get; }
+        public HashSet<string> StopWords { get; }
+        private int cyles = 3;
+
+        public SupportGraph(IEnumerable<(string id, string content)> sources, string sourceLanguage)
+        {
+            Stemmer = Stemmer.Get(sourceLanguage);            
+            StopWords = new HashSet<string>(NLP.Common.Text.StopWords.Get(sourceLanguage).Select(s => Stem(s)));
+
+            IntCounter<string> wordCounter = new IntCounter<string>();
+
+            Nodes = new Dictionary<string, List<string>>();
+            if (sources != null)
+            {
+
+                foreach (var source in sources)
+                {
+                    var id = source.Item1;
+                    var content = source.Item2;
+                    try
+                    {
+                        var values = GetWords(content)//
+                            .Where(w => !string.IsNullOrWhiteSpace(w))//
+                            .ToList();
+                        Nodes.Add(id, values);
+                        wordCounter.Inc(values, 1);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+            else
+            {
+                Log.Warning("No sourced to build support graph.");
+            }
+
+            WordWeights = wordCounter.ToDictionary(kv => kv.Key, kv => Math.Pow((double)1 / (double)kv.Value, 0.7));
+            Edges = new ConcurrentDictionary<string, List<string>>();
+            BuildEdges();
+
+        }
+
+        private string Stem(string s)
+        {
+            try
+            {
+                return Stemmer.Stem(s);
+            }
+            catch (Exception e)
+            {
+                if(!stemErrorLogged)
+                    Log.Error(e, "Failed to stem word.");
+                stemErrorLogged = true;
+                return s;
+            }
+        }
+
+        private List<string> GetWords(string text)
+        {
+            return Regex.Matches(text ?? "", "[\\w\\-]+")//
+                .Cast<Match>()//
+                .Select(m => Stem(m.Value))//
+                 .ToList();
+        }
+
+        private void BuildEdges()
+        {
+            var keys = Nodes.Keys.ToList();
+            int batchSize = keys.Count / Environment.ProcessorCount + 1;
+            for (int i = 0; i < keys.Count; i += batchSize)
+            {
+                var batch = keys.Skip(i).Take(batchSize);
+#pragma warning disable CS4014 // Da auf diesen Aufruf nicht gewartet wird, wird die Ausführung der aktuellen Methode fortgesetzt, bevor der Aufruf abgeschlossen ist. Erwägen Sie, den Rückgabewert des Erwartungsoperators zu übernehmen.
+                Task.Run(() =>
+                {
+                    foreach (var cur in batch)
+                    {
+                        try
+                        {
+                            var curSet = new HashSet<string>(Nodes[cur].Where(s => !Regex.IsMatch(s, @"^\w*\d+\w*$")));
+                            curSet.ExceptWith(StopWords);
+
+                            var bestOthers = new SortedSet<(double score, string next)>();
+
+                            foreach (var oth in keys)
+                            {
+                                try
+                                {
+                                    if (cur == oth)
+                                        continue;
+
+                                    var othValue = Nodes[oth];
+
+                                    var score = ComputeScore(curSet, othValue);
+                                    if (score > 0.001 && score > bestOthers.Min.score)
+                                    {
+                                        bestOthers.Add((score, oth));
+                                        if (bestOthers.Count > 20)
+                                            bestOthers.Remove(bestOthers.Min);
+                                    }
+
+                                }
+                                catch (Exception e)
+                                {
+                                    Log.Error(e, "Failed to score edge candidates for item in support graph.");
+                                }
+                            }
+
+                            Edges[cur] = bestOthers.Select(c => c.next).ToList();
+                        }
+                        catch (Exception e)
+                        {
+                            Log.Error(e, "Failed to build support graph edges for batch.");
+                        }
+                    }
+                });
+#pragma warning restore CS4014 // Da auf diesen Aufruf nicht gewartet wird, wird die Ausführung der aktuellen Methode fortgesetzt, bevor der Aufruf abgeschlossen ist. Erwägen Sie, den Rückgabewert des Erwartungsoperators zu übernehmen.
+            }
+        }
+
+        private double ComputeScore(HashSet<string> curSet, List<string> othValue)
+        {
+            var shared = curSet.Intersect(othValue).ToList();
+            var newWords = othValue.Except(curSet).Distinct().ToList();
+            var score = shared.Sum(w => WordWeights[w]) * Math.Exp(-0.05 * newWords.Count);
+            return score;
+        }
+
+        public List<string> GetSupport(string id, Func<string, double> getConfidence)
+        {
+            if (!Nodes.ContainsKey(id) || !Edges.ContainsKey(id))
+                return new List<string>();
+            List<string> res = new List<string>();
+
+            var cur = Nodes[id];
+            var candidates = Edges[id];
+            var visited = new HashSet<string>() { id };
+
+            for (int cycle = 0; cycle < cyles; cycle++)
+            {
+                var curSet = new HashSet<string>(cur.Where(s => !Regex.IsMatch(s, @"^\w*\d+\w*$")));
+                curSet.ExceptWith(StopWords);
+
+                for (int i = 0; i < candidates.Count; i++)
+                {
+                    double optScore = 0;
+                    string opt = "";
+                    foreach (var ed in Edges[id])
+                    {
+                        if (!visited.Contains(ed))
+                        {
+                            var c = getConfidence(ed);
+                            if (c <= 0)
+                                continue;
+                            var edVal = Nodes[ed];
+                            var score = ComputeScore(curSet, edVal) * c;
+                            if (score > optScore)
+                            {
+                                optScore = score;
+                                opt = ed;
+                            }
+                        }
+                    }
+                    if (string.IsNullOrEmpty(opt))
+                        break;
+                    res.Add(opt);
+                    visited.Add(opt);
+                    curSet.ExceptWith(Nodes[opt]);
+                }
+            }
+
+            return res;
+        }
+    }
+}
