@@ -7,7 +7,7 @@ namespace NLP.Utils
     {
         public static string GetDirectory(this System.Reflection.Assembly assembly)
         {
-            var uriBuilder = new System.UriBuilder(assembly.Location);
+            var uriBuilder = new System.UriBuilder(assembly.CodeBase);
             return Path.GetDirectoryName(System.Uri.UnescapeDataString(uriBuilder.Path));
         }
 

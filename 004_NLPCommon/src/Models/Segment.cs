@@ -21,7 +21,7 @@ namespace NLP.Common.Models
 		public IReadOnlyList<byte> AlignmentScores { get; private set; } = new byte[0];
 
 		public Stage Stage { get; private set; }
-		public bool HasTranslation => this.Stage > Stage.Source;
+		public bool HasTranslation => this.Stage > Stage.None;
 		public bool HasAlignment => this.AlignmentScores.Count > 0;
 		public bool FromTranslationMemory { get; private set; }
 
@@ -30,7 +30,7 @@ namespace NLP.Common.Models
 		}
 		public Segment(string segId, string parId, int order, string sourceText, IReadOnlyList<TextRange> sourceRanges, IReadOnlyList<FormattedTextRange> sourceFormattedRanges, string targetText, IReadOnlyList<TextRange> targetRanges, IReadOnlyList<FormattedTextRange> targetFormattedRanges, IReadOnlyList<byte> alignmentScores, Stage stage, bool fromTranslationMemory = false)
 		{
-			if (!string.IsNullOrEmpty(targetText) && stage == Stage.Source)
+			if (!string.IsNullOrEmpty(targetText) && stage == Stage.None)
 			{
 				stage = Stage.Machine;
 			}
@@ -49,7 +49,7 @@ namespace NLP.Common.Models
 		}
 		public Segment(string segId, string sourceText, IEnumerable<FormattedTextRange> sourceRanges, string targetText, Stage stage)
 		{
-			if (!string.IsNullOrEmpty(targetText) && stage == Stage.Source)
+			if (!string.IsNullOrEmpty(targetText) && stage == Stage.None)
 			{
 				stage = Stage.Machine;
 			}

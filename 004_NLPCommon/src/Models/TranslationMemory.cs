@@ -59,7 +59,7 @@ namespace NLP.Common.Models
 			var doc = XDocument.Load(path);
 			foreach (XElement xTu in doc.Descendants("tu"))
 			{
-				string id = (string)xTu.Element("tuid") ?? $"{Guid.NewGuid()}";
+				string id = (string)xTu.Attribute("tuid") ?? $"{Guid.NewGuid()}";
 
 				string s = xTu.Elements("tuv").Where(x => (string)x.Attribute(XNamespace.Xml + "lang") == srcLang).Select(x => (string)x.Element("seg")).FirstOrDefault();
 				string t = xTu.Elements("tuv").Where(x => (string)x.Attribute(XNamespace.Xml + "lang") == trgLang).Select(x => (string)x.Element("seg")).FirstOrDefault();
