@@ -66,7 +66,7 @@ namespace IPTranslator.Client
                 await BinaryMessageHelper.WriteMessageAsync(pipeClient, jsonRequest, cancel);
 
                 // Wait for TTI service to stop reading, process request, and wait for us to respond ...
-                pipeClient.WaitForPipeDrain();
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT) pipeClient.WaitForPipeDrain();
 
                 return await BinaryMessageHelper.ReadMessageAsync(pipeClient, cancel);
             }

@@ -35,6 +35,11 @@ namespace IPTranslator.Client
             return new TranslatorClient(requestHandler);
         }
 
+        public static TranslatorClient NamedPipe(string pipeName = null)
+        {
+            return new TranslatorClient(new NamedPipeRequestHandler(pipeName));
+        }
+
         public async Task Cancel(Guid requestId, CancellationToken cancel = default)
         {
             await Cancel(new CancelAction.Request { RequestId = requestId }, cancel);
