@@ -2,7 +2,7 @@ namespace IPTranslator.Client.UI
 {
     public enum DictionaryEntryAction
     {
-        New,
+        None,
         Add,
         Remove,
     }

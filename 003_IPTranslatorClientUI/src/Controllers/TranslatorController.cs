@@ -12,6 +12,9 @@ using NLP.Common.Models;
 using NLP.Common.Utils;
 using Serilog;
 using Job = IPTranslator.Contracts.Job;
+using Align = IPTranslator.Contracts.Actions.Align;
+using Capture = IPTranslator.Contracts.Actions.Capture;
+using Translate = IPTranslator.Contracts.Actions.Translate;
 
 namespace IPTranslator.Client.UI.Controllers;
 
@@ -120,7 +123,7 @@ internal class TranslatorController
 
 	public void SetSourceAsTranslation(Stage stage)
 	{
-		GetSegment().SetSourceAsTranslation(Stage.Aligned);
+		GetSegment().SetSourceAsTranslation(Stage.Human);
 		State!.HasChanges = true;
 		ViewModel.HasChanges = true;
 	}
@@ -202,7 +205,7 @@ internal class TranslatorController
 				return;
 
 			State.Segment = State.Segment!.UpdateTranslation(t!.TargetText!, t.SourceRanges.Cast<TextRange>().ToList(),
-				t.TargetRanges.Cast<TextRange>().ToList(), t.QuantizedAlignmentScore.ToArray(), Stage.Translated);
+				t.TargetRanges.Cast<TextRange>().ToList(), t.QuantizedAlignmentScore.ToArray(), Stage.Machine);
 		}
 		catch (OperationCanceledException)
 		{
@@ -628,7 +631,7 @@ internal class TranslatorController
 		public SegmentContext? Context { get; set; }
 		public IReadOnlyList<DictionaryEntry>? Dictionary { get; set; }
 		public bool HasChanges { get; set; }
-		public bool HasTranslation => Segment.Stage > Stage.Ready;
+		public bool HasTranslation => Segment.Stage > Stage.None;
 		public bool HasAlignment => Segment.AlignmentScores?.Count > 0;
 
 		public string GetSource(bool withContext = true)

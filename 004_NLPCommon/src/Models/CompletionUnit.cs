@@ -4,6 +4,7 @@ namespace NLP.Common.Models
     {
         Word,
         Segment,
-        Full
+        Full,
+        Character
     }
 }

@@ -209,7 +209,7 @@ namespace NLP.Common.Models
 			return segment;
 		}
 
-		public Segment UpdateTarget(string targetText, List<FormattedTextRange> targetFormattedRanges)
+		public Segment UpdateTarget(string targetText, List<FormattedTextRange> targetFormattedRanges = null)
 		{
 			var segment = this.Clone();
 			segment.TargetText = targetText;
