@@ -29,6 +29,7 @@ namespace IPTranslator
             this.groupIPTranslatorAdvanced = this.Factory.CreateRibbonGroup();
             this.approveMachineTranslationButton = this.Factory.CreateRibbonButton();
             this.disapproveMachineTranslationButton = this.Factory.CreateRibbonButton();
+            this.exportXmlButton = this.Factory.CreateRibbonButton();
             this.importCsvButton = this.Factory.CreateRibbonButton();
             this.exportTmxButton = this.Factory.CreateRibbonButton();
             this.importTmxButton = this.Factory.CreateRibbonButton();
@@ -89,6 +90,7 @@ namespace IPTranslator
             // 
             this.groupIPTranslatorAdvanced.Items.Add(this.approveMachineTranslationButton);
             this.groupIPTranslatorAdvanced.Items.Add(this.disapproveMachineTranslationButton);
+            this.groupIPTranslatorAdvanced.Items.Add(this.exportXmlButton);
             this.groupIPTranslatorAdvanced.Items.Add(this.importCsvButton);
             this.groupIPTranslatorAdvanced.Items.Add(this.exportTmxButton);
             this.groupIPTranslatorAdvanced.Items.Add(this.importTmxButton);
@@ -113,6 +115,13 @@ namespace IPTranslator
             this.disapproveMachineTranslationButton.Name = "disapproveMachineTranslationButton";
             this.disapproveMachineTranslationButton.SuperTip = "Disapprove all segements solely translated by machine translation (auto translate).";
             this.disapproveMachineTranslationButton.Click += new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.disapproveMachineTranslationButton_Click);
+            // 
+            // exportXmlButton
+            // 
+            this.exportXmlButton.Label = "Export as Xml...";
+            this.exportXmlButton.Name = "exportXmlButton";
+            this.exportXmlButton.SuperTip = "Export custom xml data of IP.Translator.";
+            this.exportXmlButton.Click += new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.exportXmlButton_Click);
             // 
             // importCsvButton
             // 
@@ -335,6 +344,7 @@ namespace IPTranslator
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup groupIPTranslatorAdvanced;
         internal Microsoft.Office.Tools.Ribbon.RibbonButton approveMachineTranslationButton;
         internal Microsoft.Office.Tools.Ribbon.RibbonButton disapproveMachineTranslationButton;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton exportXmlButton;
         internal Microsoft.Office.Tools.Ribbon.RibbonButton importCsvButton;
         internal Microsoft.Office.Tools.Ribbon.RibbonButton exportTmxButton;
         internal Microsoft.Office.Tools.Ribbon.RibbonButton importTmxButton;

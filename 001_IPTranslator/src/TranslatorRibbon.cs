@@ -15,6 +15,12 @@ namespace IPTranslator
 {
     public partial class TranslatorRibbon
     {
+        private static bool norecurse;
+
+        private string signedInUser;
+        private bool useAzureAD;
+        private bool useApiKey;
+
         private void TranslatorRibbon_Load(object sender, RibbonUIEventArgs e)
         {
             Set(DocumentState.Empty);
@@ -53,6 +59,7 @@ namespace IPTranslator
                 toggleTranslatorPopupToggleButton.Enabled = state.IsTranslationMode;
                 toggleTranslatorPopupToggleButton.Checked = !state.IsTranslatorPopupEnabled;
 
+                exportXmlButton.Enabled = state.IsTranslationMode && state.IsBound;
                 exportTmxButton.Enabled = state.IsTranslationMode && state.IsBound;
                 importTmxButton.Enabled = state.IsTranslationMode && state.IsBound;
                 manageTmxButton.Enabled = state.IsTranslationMode && state.IsBound;
@@ -307,6 +314,14 @@ namespace IPTranslator
             {
                 Globals.ThisAddIn.DocumentControllerManager.RebuildAlignments();
             }), errorMessage: "Rebuilding alignments failed.");
+        }
+
+        private void exportXmlButton_Click(object sender, RibbonControlEventArgs e)
+        {
+            UIUtils.SafeUIAction((Action)(() =>
+            {
+                Globals.ThisAddIn.DocumentControllerManager.ExportXml();
+            }), errorMessage: "Exporting XML failed.");
         }
 
         private void importCsvButton_Click(object sender, RibbonControlEventArgs e)

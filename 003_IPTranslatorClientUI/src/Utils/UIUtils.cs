@@ -16,7 +16,7 @@ namespace IPTranslator.Client.UI.Utils
             return text;
         }
 
-        public static void SafeUIAction(Action action, string errorCaption = null, Func<Exception,string> getErrorText = null, bool silent = false)
+        public static void SafeUIAction(Action action, string errorMessage = null, Func<Exception,string> getErrorText = null, bool silent = false)
         {
             if (SynchronizationContext.Current == null)
             {
@@ -33,7 +33,7 @@ namespace IPTranslator.Client.UI.Utils
                     return;
                 }
                 string errorText = getErrorText != null ? getErrorText(ex.InnerException) : null;
-                MessageBox.Show(errorText ?? ex.InnerException.Message, errorCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(errorText ?? ex.InnerException.Message, errorMessage, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             catch (Exception ex)
             {
@@ -42,11 +42,11 @@ namespace IPTranslator.Client.UI.Utils
                     return;
                 }
                 string errorText = getErrorText != null ? getErrorText(ex) : null;
-                MessageBox.Show(errorText ?? ex.Message, errorCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(errorText ?? ex.Message, errorMessage, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
-        public static async Task SafeUIAction(Func<Task> action, string errorCaption = null, Func<Exception, string> getErrorText = null, bool silent = false)
+        public static async Task SafeUIAction(Func<Task> action, string errorMessage = null, Func<Exception, string> getErrorText = null, bool silent = false)
         {
             if (SynchronizationContext.Current == null)
             {
@@ -63,7 +63,7 @@ namespace IPTranslator.Client.UI.Utils
                     return;
                 }
                 string errorText = getErrorText != null ? getErrorText(ex.InnerException) : null;
-                MessageBox.Show(errorText ?? ex.InnerException.Message, errorCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(errorText ?? ex.InnerException.Message, errorMessage, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             catch (Exception ex)
             {
@@ -72,7 +72,7 @@ namespace IPTranslator.Client.UI.Utils
                     return;
                 }
                 string errorText = getErrorText != null ? getErrorText(ex) : null;
-                MessageBox.Show(errorText ?? ex.Message, errorCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(errorText ?? ex.Message, errorMessage, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

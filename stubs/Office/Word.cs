@@ -1,0 +1,533 @@
+// Stand-in for the Word object model (Microsoft.Office.Interop.Word) and Office's custom XML parts
+// (Microsoft.Office.Core): a plain text document with the members the add-in calls. The document is a
+// string whose paragraphs end with '\r'; ranges are positions in it and follow its edits; content controls
+// are tagged ranges; WordOpenXML and InsertXML speak flat OPC with the text, paragraphs and content controls.
+// There are no shapes, formulas or layout.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+
+namespace Microsoft.Office.Core
+{
+    public class CustomXMLPart
+    {
+        private readonly CustomXMLParts parts;
+
+        public string XML { get; }
+
+        internal CustomXMLPart(CustomXMLParts parts, string xml)
+        {
+            this.parts = parts;
+            XML = xml;
+        }
+
+        public void Delete() => parts.Remove(this);
+    }
+
+    public class CustomXMLParts : IEnumerable<CustomXMLPart>
+    {
+        private readonly List<CustomXMLPart> parts = new List<CustomXMLPart>();
+
+        public int Count => parts.Count;
+
+        public CustomXMLPart Add(string XML)
+        {
+            var part = new CustomXMLPart(this, XML);
+            parts.Add(part);
+            return part;
+        }
+
+        internal void Remove(CustomXMLPart part) => parts.Remove(part);
+
+        public IEnumerator<CustomXMLPart> GetEnumerator() => parts.ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}
+
+namespace Microsoft.Office.Interop.Word
+{
+    public enum WdColor { wdColorAutomatic = -16777216, wdColorBlack = 0, wdColorDarkBlue = 8388608, wdColorOrange = 26367, wdColorRed = 255 }
+    public enum WdLanguageID { wdLanguageNone = 0, wdEnglishUS = 1033, wdFrench = 1036, wdGerman = 1031 }
+    public enum WdUnits { wdCharacter = 1 }
+    public enum WdCollapseDirection { wdCollapseEnd = 0, wdCollapseStart = 1 }
+    public enum WdFindWrap { wdFindStop = 0 }
+    public enum WdBreakType { wdPageBreak = 7 }
+    public enum WdAutoFitBehavior { wdAutoFitWindow = 2 }
+    public enum WdContentControlType { wdContentControlRichText = 0, wdContentControlText = 1 }
+
+    public delegate void ApplicationEvents4_WindowSelectionChangeEventHandler(Selection Sel);
+    public delegate void ApplicationEvents4_DocumentChangeEventHandler();
+
+    public class Window
+    {
+        public int Hwnd { get; set; }
+    }
+
+    public class Selection
+    {
+        public Range Range { get; set; }
+        public int Start => Range.Start;
+        public int End => Range.End;
+    }
+
+    /// <summary>
+    /// Word itself: its documents, the active window and selection; the host raises its events.
+    /// </summary>
+    public class Application
+    {
+        public Documents Documents { get; }
+        public Document ActiveDocument => Documents.LastOrDefault();
+        public Window ActiveWindow { get; } = new Window { Hwnd = 1 };
+        public Selection Selection { get; } = new Selection();
+
+        public event ApplicationEvents4_WindowSelectionChangeEventHandler WindowSelectionChange;
+        public event ApplicationEvents4_DocumentChangeEventHandler DocumentChange;
+
+        public Application()
+        {
+            Documents = new Documents(this);
+        }
+
+        /// <summary>Selects a part of the active document and raises WindowSelectionChange, as Word does.</summary>
+        public void Select(int start, int end)
+        {
+            Selection.Range = ActiveDocument.Range(start, end);
+            WindowSelectionChange?.Invoke(Selection);
+        }
+
+        internal void RaiseDocumentChange() => DocumentChange?.Invoke();
+    }
+
+    public class Documents : IEnumerable<Document>
+    {
+        private readonly Application application;
+        private readonly List<Document> documents = new List<Document>();
+
+        internal Documents(Application application)
+        {
+            this.application = application;
+        }
+
+        public Document Add()
+        {
+            var document = new Document { Name = $"Document{documents.Count + 1}" };
+            documents.Add(document);
+            application.Selection.Range = document.Range(0, 0);
+            application.RaiseDocumentChange();
+            return document;
+        }
+
+        public IEnumerator<Document> GetEnumerator() => documents.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class Document
+    {
+        private readonly StringBuilder text = new StringBuilder("\r");
+        private readonly List<WeakReference<Range>> ranges = new List<WeakReference<Range>>();
+        internal readonly List<ContentControl> contentControls = new List<ContentControl>();
+
+        public string Name { get; set; }
+        public bool TrackRevisions { get; set; }
+        public bool ShowRevisions { get; set; } = true;
+        public Core.CustomXMLParts CustomXMLParts { get; } = new Core.CustomXMLParts();
+        public Tables Tables { get; }
+        public Paragraphs Paragraphs { get; }
+        public Range Content => Range(0, text.Length);
+        public ContentControls ContentControls => Content.ContentControls;
+
+        public Document()
+        {
+            Tables = new Tables(this);
+            Paragraphs = new Paragraphs(this);
+        }
+
+        public Range Range(int start, int end)
+        {
+            var range = new Range(this, start, end);
+            ranges.Add(new WeakReference<Range>(range));
+            return range;
+        }
+
+        internal string GetText(int start, int end) => text.ToString(start, end - start);
+
+        /// <summary>Replaces the text between two positions; ranges behind it move, ranges around it grow or shrink.</summary>
+        internal void Replace(int start, int end, string value)
+        {
+            text.Remove(start, end - start).Insert(start, value);
+            var delta = value.Length - (end - start);
+            ranges.RemoveAll(w => !w.TryGetTarget(out _));
+            foreach (var weak in ranges)
+            {
+                weak.TryGetTarget(out var range);
+                if (range.Start >= end && range.Start > start) range.Start += delta;
+                else if (range.Start > start) range.Start = start;
+                if (range.End >= end) range.End += delta;
+                else if (range.End > start) range.End = start + value.Length;
+            }
+        }
+    }
+
+    public class Font
+    {
+        public WdColor Color { get; set; } = WdColor.wdColorAutomatic;
+    }
+
+    public class Find
+    {
+        private readonly Range range;
+
+        internal Find(Range range)
+        {
+            this.range = range;
+        }
+
+        /// <summary>Moves the range to the first match of the text (^p is a paragraph mark).</summary>
+        public bool Execute(object FindText = null, object Forward = null, object Wrap = null, object ReplaceWith = null)
+        {
+            var index = range.Text.IndexOf(((string)FindText).Replace("^p", "\r"), StringComparison.Ordinal);
+            if (index < 0) return false;
+            range.End = range.Start + index + ((string)FindText).Replace("^p", "\r").Length;
+            range.Start += index;
+            return true;
+        }
+    }
+
+    public class Range
+    {
+        private static readonly XNamespace w = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+        private static readonly XNamespace pkg = "http://schemas.microsoft.com/office/2006/xmlPackage";
+
+        public Document Document { get; }
+        public int Start { get; set; }
+        public int End { get; set; }
+        public Font Font { get; } = new Font();
+        public WdLanguageID LanguageID { get; set; }
+        public Find Find => new Find(this);
+        public InlineShapes InlineShapes { get; } = new InlineShapes();
+        public OMaths OMaths { get; } = new OMaths();
+        public ContentControls ContentControls => new ContentControls(this);
+        public Paragraphs Paragraphs => new Paragraphs(Document, this);
+
+        internal Range(Document document, int start, int end)
+        {
+            Document = document;
+            Start = start;
+            End = end;
+        }
+
+        public string Text
+        {
+            get => Document.GetText(Start, End);
+            set => Document.Replace(Start, End, value ?? "");
+        }
+
+        public ContentControl ParentContentControl => Document.contentControls
+            .Where(c => c.Range.Start <= Start && End <= c.Range.End).OrderBy(c => c.Range.End - c.Range.Start).FirstOrDefault();
+
+        public void InsertBefore(string text)
+        {
+            var start = Start;
+            Document.Replace(Start, Start, text);
+            Start = start;
+        }
+
+        public void InsertBreak(WdBreakType type) => Text = "\f";
+
+        public void Delete() => Text = "";
+
+        public void Collapse(object direction)
+        {
+            if ((WdCollapseDirection)direction == WdCollapseDirection.wdCollapseStart) End = Start; else Start = End;
+        }
+
+        public void Collapse(ref object direction) => Collapse(direction);
+
+        public void MoveStart(WdUnits unit, int count) => Start = Math.Max(0, Math.Min(End, Start + count));
+
+        public void MoveEnd(WdUnits unit, int count) => End = Math.Max(Start, Math.Min(Document.Content.End, End + count));
+
+        public void MoveEnd(ref object unit, ref object count) => MoveEnd((WdUnits)unit, (int)count);
+
+        /// <summary>The range as a flat OPC package: its paragraphs, with its content controls as tagged w:sdt elements.</summary>
+        public string WordOpenXML
+        {
+            get
+            {
+                var body = new XElement(w + "body");
+                var start = Start;
+                foreach (var part in Text.Split('\r'))
+                {
+                    var par = new XElement(w + "p");
+                    var pos = start;
+                    foreach (var cc in Document.contentControls.Where(c => c.Range.Start >= start && c.Range.End <= start + part.Length).OrderBy(c => c.Range.Start))
+                    {
+                        par.Add(Run(Document.GetText(pos, cc.Range.Start)),
+                            new XElement(w + "sdt", new XElement(w + "sdtPr", new XElement(w + "tag", new XAttribute(w + "val", cc.Tag ?? ""))),
+                                new XElement(w + "sdtContent", Run(cc.Range.Text))));
+                        pos = cc.Range.End;
+                    }
+                    par.Add(Run(Document.GetText(pos, start + part.Length)));
+                    body.Add(par);
+                    start += part.Length + 1;
+                }
+                if (Text.EndsWith("\r")) body.LastNode.Remove();
+                return new XDocument(new XElement(pkg + "package", new XAttribute(XNamespace.Xmlns + "pkg", pkg),
+                    new XElement(pkg + "part", new XAttribute(pkg + "name", "/word/document.xml"),
+                        new XElement(pkg + "xmlData", new XElement(w + "document", new XAttribute(XNamespace.Xmlns + "w", w), body))))).ToString();
+            }
+        }
+
+        private static XElement Run(string text) => text.Length == 0 ? null
+            : new XElement(w + "r", new XElement(w + "t", new XAttribute(XNamespace.Xml + "space", "preserve"), text));
+
+        /// <summary>Replaces the range with the paragraphs of a flat OPC package or document, keeping its tagged content controls.</summary>
+        public void InsertXML(string XML)
+        {
+            var start = Start;
+            var sb = new StringBuilder();
+            var controls = new List<(int start, int end, string tag)>();
+            foreach (var par in XDocument.Parse(XML).Descendants(w + "body").Elements(w + "p"))
+            {
+                if (sb.Length > 0) sb.Append('\r');
+                foreach (var element in par.Elements())
+                {
+                    var from = sb.Length;
+                    sb.Append(string.Concat(element.Descendants(w + "t").Select(t => t.Value)));
+                    if (element.Name == w + "sdt")
+                        controls.Add((from, sb.Length, (string)element.Element(w + "sdtPr")?.Element(w + "tag")?.Attribute(w + "val")));
+                }
+            }
+            Text = sb.ToString();
+            foreach (var (from, to, tag) in controls)
+                Document.Range(start + from, start + to).ContentControls.Add(WdContentControlType.wdContentControlRichText).Tag = tag;
+        }
+    }
+
+    public class ContentControl
+    {
+        public Range Range { get; }
+        public string Tag { get; set; }
+        public WdContentControlType Type { get; }
+
+        internal ContentControl(Range range, WdContentControlType type)
+        {
+            Range = range;
+            Type = type;
+        }
+
+        /// <summary>Removes the control; its text stays unless DeleteContents.</summary>
+        public void Delete(bool DeleteContents = false)
+        {
+            if (DeleteContents) Range.Delete();
+            Range.Document.contentControls.Remove(this);
+        }
+    }
+
+    /// <summary>The content controls inside a range.</summary>
+    public class ContentControls : IEnumerable<ContentControl>
+    {
+        private readonly Range range;
+
+        internal ContentControls(Range range)
+        {
+            this.range = range;
+        }
+
+        private List<ContentControl> Items => range.Document.contentControls
+            .Where(c => c.Range.Start >= range.Start && c.Range.End <= range.End).OrderBy(c => c.Range.Start).ToList();
+
+        public int Count => Items.Count;
+        public ContentControl this[int index] => Items[index - 1];
+
+        public ContentControl Add(WdContentControlType type)
+        {
+            var control = new ContentControl(range.Document.Range(range.Start, range.End), type);
+            range.Document.contentControls.Add(control);
+            return control;
+        }
+
+        public IEnumerator<ContentControl> GetEnumerator() => Items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class Paragraph
+    {
+        public Range Range { get; }
+
+        internal Paragraph(Range range)
+        {
+            Range = range;
+        }
+    }
+
+    /// <summary>The paragraphs of the document, each ending with its paragraph mark.</summary>
+    public class Paragraphs : IEnumerable<Paragraph>
+    {
+        private readonly Document document;
+        private readonly Range range;
+
+        internal Paragraphs(Document document, Range range = null)
+        {
+            this.document = document;
+            this.range = range;
+        }
+
+        private List<Paragraph> Items
+        {
+            get
+            {
+                var list = new List<Paragraph>();
+                var text = document.Content.Text;
+                for (int start = 0, end; start < text.Length; start = end)
+                {
+                    end = text.IndexOf('\r', start) + 1;
+                    if (end == 0) end = text.Length;
+                    if (range == null || (start <= range.End && end > range.Start))
+                        list.Add(new Paragraph(document.Range(start, end)));
+                }
+                return list;
+            }
+        }
+
+        public int Count => Items.Count;
+        public Paragraph First => Items.First();
+
+        public Paragraph Add()
+        {
+            var end = document.Content.End;
+            document.Range(end, end).Text = "\r";
+            return Items.Last();
+        }
+
+        public IEnumerator<Paragraph> GetEnumerator() => Items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class InlineShape
+    {
+        public Range Range { get; set; }
+    }
+
+    public class OMath
+    {
+        public Range Range { get; set; }
+    }
+
+    public class InlineShapes : List<InlineShape>
+    {
+        public new InlineShape this[int index] => base[index - 1];
+    }
+
+    public class OMaths : List<OMath>
+    {
+        public new OMath this[int index] => base[index - 1];
+    }
+
+    public class Cell
+    {
+        public Range Range { get; } = new Document().Content;
+    }
+
+    public class Row
+    {
+        private readonly Table table;
+        public List<Cell> CellList { get; }
+
+        internal Row(Table table, int columns)
+        {
+            this.table = table;
+            CellList = Enumerable.Range(0, columns).Select(_ => new Cell()).ToList();
+        }
+
+        public Cells Cells => new Cells(CellList);
+
+        public void Delete() => table.RowList.Remove(this);
+    }
+
+    public class Cells
+    {
+        private readonly List<Cell> cells;
+
+        internal Cells(List<Cell> cells)
+        {
+            this.cells = cells;
+        }
+
+        public Cell this[int index] => cells[index - 1];
+    }
+
+    public class Rows : IEnumerable<Row>
+    {
+        private readonly Table table;
+
+        internal Rows(Table table)
+        {
+            this.table = table;
+        }
+
+        public Row this[int index] => table.RowList[index - 1];
+
+        public Row Add()
+        {
+            var row = new Row(table, table.Columns.Count);
+            table.RowList.Add(row);
+            return row;
+        }
+
+        public IEnumerator<Row> GetEnumerator() => table.RowList.ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class Columns
+    {
+        public int Count { get; internal set; }
+    }
+
+    /// <summary>A table placed at a range of the document; its cells hold their own text.</summary>
+    public class Table
+    {
+        internal readonly List<Row> RowList = new List<Row>();
+
+        public Range Range { get; }
+        public string Descr { get; set; }
+        public bool AllowAutoFit { get; set; }
+        public Columns Columns { get; } = new Columns();
+        public Rows Rows => new Rows(this);
+
+        internal Table(Range range, int rows, int columns)
+        {
+            Range = range;
+            Columns.Count = columns;
+            for (int i = 0; i < rows; i++) Rows.Add();
+        }
+
+        public void AutoFitBehavior(WdAutoFitBehavior behavior) { }
+
+        public void AutoFormat(object AutoFit = null) { }
+    }
+
+    public class Tables : IEnumerable<Table>
+    {
+        private readonly Document document;
+        private readonly List<Table> tables = new List<Table>();
+
+        internal Tables(Document document)
+        {
+            this.document = document;
+        }
+
+        public Table Add(Range range, int NumRows, int NumColumns)
+        {
+            var table = new Table(document.Range(range.Start, range.End), NumRows, NumColumns);
+            tables.Add(table);
+            return table;
+        }
+
+        public IEnumerator<Table> GetEnumerator() => tables.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}
