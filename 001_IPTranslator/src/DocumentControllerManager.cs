@@ -32,6 +32,7 @@ namespace IPTranslator
         {
             Application = application;
             ServiceProvider = serviceProvider;
+            Application.WindowSelectionChange += Application_WindowSelectionChange;
         }
 
         private Word.Document Document => Application.ActiveDocument;
@@ -49,6 +50,8 @@ namespace IPTranslator
             if (!on)
             {
                 root = null;
+                activeSegment = ActiveSegmentEventArgs.Empty;
+                popup?.Hide();
                 SetState(DocumentState.Empty);
                 return;
             }

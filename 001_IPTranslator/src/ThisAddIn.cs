@@ -30,6 +30,7 @@ namespace IPTranslator
             var clientConfig = ClientConfig.Read(ClientConfigPath);
             ServiceProvider = new ServiceCollection()
                 .AddSingleton(clientConfig)
+                .AddSingleton(new IPTranslator.Client.UI.TranslatorOptions())
                 .AddSingleton<ITranslatorClientFactory>(new ClientFactory(clientConfig, GetAzureADAuth, () => new IntPtr(Application.ActiveWindow.Hwnd)))
                 .BuildServiceProvider();
             DocumentControllerManager = new DocumentControllerManager(Application, ServiceProvider);
