@@ -15,19 +15,29 @@ namespace IPTranslator
 
         private IWin32Window Owner => NativeWindow.FromHandle(new IntPtr(Application.ActiveWindow.Hwnd));
 
+        private const string SegmentFiles = "CSV (*.csv)|*.csv|TSV (*.tsv)|*.tsv";
+        private const string MemoryFiles = "Translation memory (*.tmx)|*.tmx";
+
+        /// <summary>The files the user chose in the dialog, none if cancelled.</summary>
+        private string[] AskFiles(FileDialog dialog)
+        {
+            using (dialog)
+            {
+                dialog.FileName = dialog is SaveFileDialog ? Path.GetFileNameWithoutExtension(Document.Name) : "";
+                return dialog.ShowDialog(Owner) == DialogResult.OK ? dialog.FileNames : new string[0];
+            }
+        }
+
+        private static char GetSeparator(string path) => Path.GetExtension(path).Equals(".csv", StringComparison.OrdinalIgnoreCase) ? ',' : '\t';
+
         public void ExportSegments()
         {
             var data = Root;
-            using (var dialog = new SaveFileDialog { Filter = "CSV (*.csv)|*.csv|TSV (*.tsv)|*.tsv", FileName = Path.GetFileNameWithoutExtension(Document.Name) })
+            foreach (var path in AskFiles(new SaveFileDialog { Filter = SegmentFiles }))
             {
-                if (dialog.ShowDialog(Owner) != DialogResult.OK)
+                using (var writer = new StreamWriter(path))
                 {
-                    return;
-                }
-
-                using (var writer = new StreamWriter(dialog.FileName))
-                {
-                    SegmentTable.Write(writer, dialog.FilterIndex == 1 ? ',' : '\t', data.GetSegments(s => !s.FromTranslationMemory));
+                    SegmentTable.Write(writer, GetSeparator(path), data.GetSegments(s => !s.FromTranslationMemory));
                 }
             }
         }
@@ -35,17 +45,12 @@ namespace IPTranslator
         public void ImportSegments()
         {
             var data = Root;
-            using (var dialog = new OpenFileDialog { Filter = "CSV (*.csv)|*.csv|TSV (*.tsv)|*.tsv" })
+            var controls = SegmentControls().ToDictionary(cc => cc.Tag);
+            foreach (var path in AskFiles(new OpenFileDialog { Filter = SegmentFiles }))
             {
-                if (dialog.ShowDialog(Owner) != DialogResult.OK)
+                using (var reader = new StreamReader(path))
                 {
-                    return;
-                }
-
-                var controls = SegmentControls().ToDictionary(cc => cc.Tag);
-                using (var reader = new StreamReader(dialog.FileName))
-                {
-                    foreach (var (segId, stage, source, target) in SegmentTable.Read(reader, dialog.FilterIndex == 1 ? ',' : '\t'))
+                    foreach (var (segId, stage, source, target) in SegmentTable.Read(reader, GetSeparator(path)))
                     {
                         if (controls.TryGetValue(segId, out var cc))
                         {
@@ -60,33 +65,19 @@ namespace IPTranslator
         public void ExportTmx()
         {
             var data = Root;
-            using (var dialog = new SaveFileDialog { Filter = "Translation memory (*.tmx)|*.tmx", FileName = Path.GetFileNameWithoutExtension(Document.Name) })
+            foreach (var path in AskFiles(new SaveFileDialog { Filter = MemoryFiles }))
             {
-                if (dialog.ShowDialog(Owner) != DialogResult.OK)
-                {
-                    return;
-                }
-
                 var segments = data.GetSegments(s => !s.FromTranslationMemory && (s.Stage == Stage.Human || s.Stage == Stage.Approved));
-                TranslationMemoryUtils.CreateTmx(data.SourceLanguage, data.TargetLanguage, segments.Select(s => (s.SegId, s.SourceText, s.TargetText)))
-                    .Save(dialog.FileName);
+                TranslationMemoryUtils.CreateTmx(data.SourceLanguage, data.TargetLanguage, segments.Select(s => (s.SegId, s.SourceText, s.TargetText))).Save(path);
             }
         }
 
         public void ImportTmx()
         {
             var data = Root;
-            using (var dialog = new OpenFileDialog { Filter = "Translation memory (*.tmx)|*.tmx", Multiselect = true })
+            foreach (var path in AskFiles(new OpenFileDialog { Filter = MemoryFiles, Multiselect = true }))
             {
-                if (dialog.ShowDialog(Owner) != DialogResult.OK)
-                {
-                    return;
-                }
-
-                foreach (var path in dialog.FileNames)
-                {
-                    data.AddTranslationMemory(path, true);
-                }
+                data.AddTranslationMemory(path, true);
             }
             SaveRoot();
         }
@@ -103,14 +94,9 @@ namespace IPTranslator
         public void ExportXml()
         {
             var data = Root;
-            using (var dialog = new SaveFileDialog { Filter = "XML (*.xml)|*.xml", FileName = Path.GetFileNameWithoutExtension(Document.Name) })
+            foreach (var path in AskFiles(new SaveFileDialog { Filter = "XML (*.xml)|*.xml" }))
             {
-                if (dialog.ShowDialog(Owner) != DialogResult.OK)
-                {
-                    return;
-                }
-
-                using (var writer = new StreamWriter(dialog.FileName))
+                using (var writer = new StreamWriter(path))
                 {
                     IPTranslatorRootSerializer.Write(writer, data);
                 }
