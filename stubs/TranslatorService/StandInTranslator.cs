@@ -81,7 +81,7 @@ namespace TranslatorService
 
             var translations = alternatives.Take(Math.Max(1, request.Options?.TopK ?? 1)).Select((alternative, k) =>
             {
-                var rest = units.Skip(next + 1).Select(u => u[0]).Prepend(alternative).Where(w => w != null);
+                var rest = units.Skip(next + 1).Select(u => u[0]).Prepend(alternative).Where(w => !string.IsNullOrEmpty(w));
                 var targetText = Join(prefix, rest);
                 var targetRanges = Words(targetText).Select(w => new TargetTextRange(1, w.Index, w.Length)).ToList();
                 var sourceRanges = sourceWords.Select(w => new SourceTextRange(w.Index, w.Length)).ToList();
