@@ -47,9 +47,7 @@ namespace Microsoft.Office.Tools.Ribbon
 
     public class RibbonUI : IRibbonUI
     {
-        public List<string> Invalidated { get; } = new List<string>();
-
-        public void InvalidateControl(string controlId) => Invalidated.Add(controlId);
+        public void InvalidateControl(string controlId) { }
     }
 
     public abstract class RibbonComponent

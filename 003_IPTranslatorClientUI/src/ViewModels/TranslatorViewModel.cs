@@ -44,12 +44,6 @@ namespace IPTranslator.Client.UI.ViewModels
         [DependsOn(nameof(Segment))]
         public string SourceText => Segment?.SourceText ?? "";
 
-        [DependsOn(nameof(Segment))]
-        public string TargetText => Segment?.TargetText ?? "";
-
-        [DependsOn(nameof(Error))]
-        public bool HasError => !string.IsNullOrEmpty(Error);
-
         private void Set<T>(ref T field, T value, [CallerMemberName] string? name = null)
         {
             field = value;
