@@ -52,7 +52,8 @@ namespace IPTranslator
                 {
                     foreach (var (segId, stage, source, target) in SegmentTable.Read(reader, GetSeparator(path)))
                     {
-                        if (controls.TryGetValue(segId, out var cc))
+                        // a row without a translation leaves its segment as it is
+                        if (stage != Stage.None && controls.TryGetValue(segId, out var cc))
                         {
                             WriteTarget(cc, data.GetSegment(segId).UpdateTarget(target).UpdateStage(stage));
                         }
@@ -109,8 +110,23 @@ namespace IPTranslator
             using (RevisionsUtils.TrackingOff(Document))
             {
                 cc.Range.Text = segment.TargetText;
+                cc.Range.Font.Reset();
                 cc.Range.Font.Color = GetColor(segment.Stage);
                 cc.Range.LanguageID = State.TargetLanguageId;
+                // the source's formatting, carried to the target through the alignment
+                foreach (var formatted in segment.TargetFormattedRanges.Where(f => f.IsValid && f.Format != null))
+                {
+                    var format = formatted.Format;
+                    var font = Document.Range(cc.Range.Start + formatted.Start, cc.Range.Start + formatted.End).Font;
+                    font.Bold = format.Bold ? 1 : 0;
+                    font.Italic = format.Italic ? 1 : 0;
+                    font.Underline = format.Underlined ? Word.WdUnderline.wdUnderlineSingle : Word.WdUnderline.wdUnderlineNone;
+                    font.StrikeThrough = format.StrikedOut ? 1 : 0;
+                    font.Superscript = format.Superscript ? 1 : 0;
+                    font.Subscript = format.Subscript ? 1 : 0;
+                    if (format.Font?.Ascii != null) font.Name = format.Font.Ascii;
+                    if (format.FontSize != null) font.Size = format.FontSize.Value;
+                }
             }
             root.UpdateSegment(segment);
         }

@@ -100,7 +100,7 @@ namespace IPTranslator
         }
 
         /// <summary>Writes the popup's segment into the document and the data.</summary>
-        private Segment ApplySegment(Segment segment)
+        internal Segment ApplySegment(Segment segment)
         {
             var cc = SegmentControls().FirstOrDefault(c => c.Tag == segment.SegId) ?? throw new InvalidOperationException("The segment is no longer in the document.");
             WriteTarget(cc, segment);

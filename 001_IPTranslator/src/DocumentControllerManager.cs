@@ -33,6 +33,7 @@ namespace IPTranslator
             Application = application;
             ServiceProvider = serviceProvider;
             Application.WindowSelectionChange += Application_WindowSelectionChange;
+            Application.DocumentChange += Application_DocumentChange;
         }
 
         private Word.Document Document => Application.ActiveDocument;
@@ -57,11 +58,33 @@ namespace IPTranslator
             }
 
             var ping = await CreateClient().Ping(new Actions.Ping.Request());
+            LoadDocument(ping.AvailableModels);
+        }
+
+        /// <summary>Another document became the active one: in translation mode, its own data and state, and no active segment.</summary>
+        private void Application_DocumentChange()
+        {
+            try
+            {
+                if (State.IsTranslationMode)
+                {
+                    activeSegment = ActiveSegmentEventArgs.Empty;
+                    LoadDocument(State.AvailableModels);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Failed to load the translation data of the active document.");
+            }
+        }
+
+        private void LoadDocument(List<ModelInfo> models)
+        {
             root = LoadRoot(Document);
             var state = DocumentState.Default;
-            state.AvailableModels = ping.AvailableModels;
+            state.AvailableModels = models;
             state.IsBound = root != null;
-            state.Model = root == null ? null : ping.AvailableModels.FirstOrDefault(m => m.SourceLanguage == root.SourceLanguage && m.TargetLanguage == root.TargetLanguage);
+            state.Model = root == null ? null : models.FirstOrDefault(m => m.SourceLanguage == root.SourceLanguage && m.TargetLanguage == root.TargetLanguage);
             state.DocumentCustomRef = root?.DocumentCustomRef;
             SetState(state);
         }
@@ -121,13 +144,14 @@ namespace IPTranslator
             FindDataPart(Document)?.Delete();
             root = null;
             State.IsBound = false;
+            State.DocumentCustomRef = null;
             SetState(State);
         }
 
         public void MakeSegment()
         {
             var selection = Application.Selection.Range;
-            if (selection.ParentContentControl != null || string.IsNullOrWhiteSpace(selection.Text))
+            if (selection.ParentContentControl != null || selection.ContentControls.Count > 0 || string.IsNullOrWhiteSpace(selection.Text))
             {
                 throw new InvalidOperationException("Select text outside of the segments.");
             }

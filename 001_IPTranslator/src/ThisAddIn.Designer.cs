@@ -1,11 +1,13 @@
 namespace IPTranslator
 {
     /// <summary>
-    /// What VSTO generates for a Word add-in: the host item, its start-up and the ribbons it hands to Word.
+    /// What VSTO generates for a Word add-in: the host item, its task panes, its start-up and the ribbons it hands to Word.
     /// </summary>
     public sealed partial class ThisAddIn : Microsoft.Office.Tools.AddInBase
     {
         internal Microsoft.Office.Interop.Word.Application Application;
+
+        internal Microsoft.Office.Tools.CustomTaskPaneCollection CustomTaskPanes;
 
         public ThisAddIn(Microsoft.Office.Tools.Word.ApplicationFactory factory, System.IServiceProvider serviceProvider)
             : base(factory, serviceProvider, "AddIn", "ThisAddIn")
@@ -17,6 +19,7 @@ namespace IPTranslator
         {
             base.Initialize();
             this.Application = this.GetHostItem<Microsoft.Office.Interop.Word.Application>(typeof(Microsoft.Office.Interop.Word.Application), "Application");
+            this.CustomTaskPanes = Globals.Factory.CreateCustomTaskPaneCollection(null, null, "CustomTaskPanes", "CustomTaskPanes", this);
             Globals.ThisAddIn = this;
             this.InternalStartup();
         }

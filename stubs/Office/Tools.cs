@@ -50,7 +50,6 @@ namespace Microsoft.Office.Tools
         private readonly Word.ApplicationFactory factory;
         private readonly IServiceProvider hostServices;
 
-        public CustomTaskPaneCollection CustomTaskPanes { get; } = new CustomTaskPaneCollection();
         public event EventHandler Startup;
         public event EventHandler Shutdown;
 
@@ -102,5 +101,8 @@ namespace Microsoft.Office.Tools.Word
         public RibbonFactory GetRibbonFactory() => ribbonFactory;
 
         public Document GetVstoObject(Interop.Word.Document document) => new Document(document);
+
+        public CustomTaskPaneCollection CreateCustomTaskPaneCollection(IServiceProvider serviceProvider, object hostItemProvider, string primaryCookie, string identifier, object containerComponent)
+            => new CustomTaskPaneCollection();
     }
 }

@@ -51,6 +51,7 @@ namespace Microsoft.Office.Interop.Word
 {
     public enum WdColor { wdColorAutomatic = -16777216, wdColorBlack = 0, wdColorDarkBlue = 8388608, wdColorOrange = 26367, wdColorRed = 255 }
     public enum WdLanguageID { wdLanguageNone = 0, wdEnglishUS = 1033, wdFrench = 1036, wdGerman = 1031 }
+    public enum WdUnderline { wdUnderlineNone = 0, wdUnderlineSingle = 1 }
     public enum WdUnits { wdCharacter = 1 }
     public enum WdCollapseDirection { wdCollapseEnd = 0, wdCollapseStart = 1 }
     public enum WdFindWrap { wdFindStop = 0 }
@@ -171,9 +172,28 @@ namespace Microsoft.Office.Interop.Word
         }
     }
 
+    /// <summary>A range's character formatting, as plain values.</summary>
     public class Font
     {
         public WdColor Color { get; set; } = WdColor.wdColorAutomatic;
+        public int Bold { get; set; }
+        public int Italic { get; set; }
+        public WdUnderline Underline { get; set; }
+        public int StrikeThrough { get; set; }
+        public int Superscript { get; set; }
+        public int Subscript { get; set; }
+        public string Name { get; set; }
+        public float Size { get; set; }
+
+        /// <summary>Removes the manual character formatting.</summary>
+        public void Reset()
+        {
+            Color = WdColor.wdColorAutomatic;
+            Bold = Italic = StrikeThrough = Superscript = Subscript = 0;
+            Underline = WdUnderline.wdUnderlineNone;
+            Name = null;
+            Size = 0;
+        }
     }
 
     public class Find

@@ -1,6 +1,6 @@
-// Stand-in for the translation service's engine: answers each action from its request. Translate and
-// Align work word for word with the request's glossary (TopK of its alternatives after the typed
-// prefix), one range per word and a diagonal alignment.
+// Stand-in for the translation service's engine: answers each action from its request. Translate works
+// word for word with the request's glossary (TopK of its alternatives after the typed prefix); Translate
+// and Align give one range per word and a diagonal alignment.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -15,6 +15,20 @@ namespace IPTranslator.Tests
         [Fact]
         public void AddInStartsAndLoadedRibbonShowsTranslationModeOff()
         {
+            // the add-in's Globals are set once a process: the start runs in an application domain of its own
+            var domain = AppDomain.CreateDomain("AddIn", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(StartAddIn);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void StartAddIn()
+        {
             var configPath = Path.Combine(Path.GetTempPath(), $"client-config-{Guid.NewGuid():N}.json");
             new ClientConfig { AuthenticationMethod = TranslatorAuthenticationMethod.ApiKey, ApiKey = "key" }.Write(configPath);
             Environment.SetEnvironmentVariable("ClientConfigPath", configPath);
