@@ -1,6 +1,8 @@
 // Stand-in for the VSTO ribbon types (Microsoft.Office.Tools.Ribbon) and Microsoft.Office.Core.RibbonControlSize:
 // a plain model of the ribbon with the members the add-in calls. Properties hold values, collections are lists,
-// and the host raises the events (RaiseLoad, RaiseClick).
+// and the host raises Load (RaiseLoad). The add-in handles the controls' events, which nothing here raises: each
+// of their handlers reaches WPF, which does not run here.
+#pragma warning disable CS0067
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -11,7 +13,6 @@ namespace Microsoft.Office.Core
 {
     public enum RibbonControlSize
     {
-        RibbonControlSizeRegular,
         RibbonControlSizeLarge
     }
 }
@@ -76,8 +77,6 @@ namespace Microsoft.Office.Tools.Ribbon
         public bool ShowLabel { get; set; } = true;
         public Core.RibbonControlSize ControlSize { get; set; }
         public event RibbonControlEventHandler Click;
-
-        public void RaiseClick() => Click?.Invoke(this, new RibbonControlEventArgs(this));
     }
 
     public class RibbonToggleButton : RibbonButton
@@ -91,8 +90,6 @@ namespace Microsoft.Office.Tools.Ribbon
         public int MaxLength { get; set; }
         public string SizeString { get; set; }
         public event RibbonControlEventHandler TextChanged;
-
-        public void RaiseTextChanged() => TextChanged?.Invoke(this, new RibbonControlEventArgs(this));
     }
 
     public class RibbonDropDownItem : RibbonComponent
@@ -107,8 +104,6 @@ namespace Microsoft.Office.Tools.Ribbon
         public int SelectedItemIndex { get; set; } = -1;
         public RibbonDropDownItem SelectedItem => SelectedItemIndex >= 0 && SelectedItemIndex < Items.Count ? Items[SelectedItemIndex] : null;
         public event RibbonControlEventHandler ButtonClick;
-
-        public void RaiseButtonClick(RibbonButton button) => ButtonClick?.Invoke(this, new RibbonControlEventArgs(button));
     }
 
     public class RibbonDialogLauncher : RibbonControl
@@ -120,8 +115,6 @@ namespace Microsoft.Office.Tools.Ribbon
         public IList<RibbonControl> Items { get; } = new List<RibbonControl>();
         public RibbonDialogLauncher DialogLauncher { get; set; }
         public event RibbonControlEventHandler DialogLauncherClick;
-
-        public void RaiseDialogLauncherClick() => DialogLauncherClick?.Invoke(this, new RibbonControlEventArgs(this));
     }
 
     public class RibbonTab : RibbonControl

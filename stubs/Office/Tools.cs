@@ -13,14 +13,12 @@ namespace Microsoft.Office.Tools
         private bool visible;
 
         public UserControl Control { get; }
-        public string Title { get; }
         public int Width { get; set; }
         public event EventHandler VisibleChanged;
 
-        internal CustomTaskPane(UserControl control, string title)
+        internal CustomTaskPane(UserControl control)
         {
             Control = control;
-            Title = title;
         }
 
         public bool Visible
@@ -37,9 +35,9 @@ namespace Microsoft.Office.Tools
 
     public class CustomTaskPaneCollection : List<CustomTaskPane>
     {
-        public new CustomTaskPane Add(UserControl control, string title)
+        public CustomTaskPane Add(UserControl control, string title)
         {
-            var pane = new CustomTaskPane(control, title);
+            var pane = new CustomTaskPane(control);
             base.Add(pane);
             return pane;
         }
@@ -84,13 +82,14 @@ namespace Microsoft.Office.Tools.Word
     /// <summary>The VSTO host item of a Word document.</summary>
     public class Document
     {
-        public Interop.Word.Document InnerObject { get; }
-        public Interop.Word.Paragraphs Paragraphs => InnerObject.Paragraphs;
-        public Interop.Word.Tables Tables => InnerObject.Tables;
+        private readonly Interop.Word.Document document;
+
+        public Interop.Word.Paragraphs Paragraphs => document.Paragraphs;
+        public Interop.Word.Tables Tables => document.Tables;
 
         public Document(Interop.Word.Document document)
         {
-            InnerObject = document;
+            this.document = document;
         }
     }
 

@@ -1,8 +1,13 @@
 // Stand-in for the Word object model (Microsoft.Office.Interop.Word) and Office's custom XML parts
-// (Microsoft.Office.Core): a plain text document with the members the add-in calls. The document is a
-// string whose paragraphs end with '\r'; ranges are positions in it and follow its edits; content controls
-// are tagged ranges; WordOpenXML and InsertXML speak flat OPC with the text, paragraphs and content controls.
-// There are no shapes, formulas or layout.
+// (Microsoft.Office.Core): a plain text document with the members the add-in and its tests call. The document
+// is a string whose paragraphs end with '\r', the last one with the final paragraph mark that stays; ranges are
+// positions in it and follow its edits as in Word, and paragraphs, tables and cells hand out a new range on each
+// call; content controls are tagged ranges (a control's range is its own, with its character formatting as plain
+// values); an inline shape or formula is one character in the text, kept with the XML it came with; tables hold
+// their cells' text apart. WordOpenXML and InsertXML speak flat OPC with the text, paragraphs, content controls,
+// drawings (w:drawing runs) and formulas (m:oMath, m:oMathPara). No layout, and no image data beyond the XML.
+// The add-in handles WindowSelectionChange, which nothing here raises: its handler reaches WPF.
+#pragma warning disable CS0067
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,8 +36,6 @@ namespace Microsoft.Office.Core
     {
         private readonly List<CustomXMLPart> parts = new List<CustomXMLPart>();
 
-        public int Count => parts.Count;
-
         public CustomXMLPart Add(string XML)
         {
             var part = new CustomXMLPart(this, XML);
@@ -49,8 +52,8 @@ namespace Microsoft.Office.Core
 
 namespace Microsoft.Office.Interop.Word
 {
-    public enum WdColor { wdColorAutomatic = -16777216, wdColorBlack = 0, wdColorDarkBlue = 8388608, wdColorOrange = 26367, wdColorRed = 255 }
-    public enum WdLanguageID { wdLanguageNone = 0, wdEnglishUS = 1033, wdFrench = 1036, wdGerman = 1031 }
+    public enum WdColor { wdColorAutomatic = -16777216, wdColorDarkBlue = 8388608, wdColorOrange = 26367, wdColorRed = 255 }
+    public enum WdLanguageID { wdEnglishUS = 1033, wdFrench = 1036, wdGerman = 1031 }
     public enum WdUnderline { wdUnderlineNone = 0, wdUnderlineSingle = 1 }
     public enum WdUnits { wdCharacter = 1 }
     public enum WdCollapseDirection { wdCollapseEnd = 0, wdCollapseStart = 1 }
@@ -70,12 +73,10 @@ namespace Microsoft.Office.Interop.Word
     public class Selection
     {
         public Range Range { get; set; }
-        public int Start => Range.Start;
-        public int End => Range.End;
     }
 
     /// <summary>
-    /// Word itself: its documents, the active window and selection; the host raises its events.
+    /// Word itself: its documents, the active window and selection, and its events.
     /// </summary>
     public class Application
     {
@@ -90,13 +91,6 @@ namespace Microsoft.Office.Interop.Word
         public Application()
         {
             Documents = new Documents(this);
-        }
-
-        /// <summary>Selects a part of the active document and raises WindowSelectionChange, as Word does.</summary>
-        public void Select(int start, int end)
-        {
-            Selection.Range = ActiveDocument.Range(start, end);
-            WindowSelectionChange?.Invoke(Selection);
         }
 
         internal void RaiseDocumentChange() => DocumentChange?.Invoke();
@@ -130,6 +124,8 @@ namespace Microsoft.Office.Interop.Word
         private readonly StringBuilder text = new StringBuilder("\r");
         private readonly List<WeakReference<Range>> ranges = new List<WeakReference<Range>>();
         internal readonly List<ContentControl> contentControls = new List<ContentControl>();
+        /// <summary>The inline shapes and formulas: one character each, with the XML that stands for it.</summary>
+        internal readonly List<(Range Range, XElement Xml)> pieces = new List<(Range, XElement)>();
 
         public string Name { get; set; }
         public bool TrackRevisions { get; set; }
@@ -155,19 +151,27 @@ namespace Microsoft.Office.Interop.Word
 
         internal string GetText(int start, int end) => text.ToString(start, end - start);
 
-        /// <summary>Replaces the text between two positions; ranges behind it move, ranges around it grow or shrink.</summary>
+        /// <summary>
+        /// Replaces the text between two positions, with the pieces, content controls and tables inside it; ranges behind it
+        /// move, ranges around it grow or shrink. As in Word, text inserted at a range's start goes before it, at its end
+        /// after it.
+        /// </summary>
         internal void Replace(int start, int end, string value)
         {
+            pieces.RemoveAll(p => p.Range.Start >= start && p.Range.Start < end);
+            contentControls.RemoveAll(c => c.Range.Start >= start && c.Range.End <= end && c.Range.End - c.Range.Start < end - start);
+            Tables.tables.RemoveAll(t => start < end && t.Range.Start >= start && t.Range.End <= end);
             text.Remove(start, end - start).Insert(start, value);
             var delta = value.Length - (end - start);
             ranges.RemoveAll(w => !w.TryGetTarget(out _));
             foreach (var weak in ranges)
             {
                 weak.TryGetTarget(out var range);
-                if (range.Start >= end && range.Start > start) range.Start += delta;
+                if (range.Start >= end) range.Start += delta;
                 else if (range.Start > start) range.Start = start;
-                if (range.End >= end) range.End += delta;
+                if (range.End > end || (range.End == end && start < end)) range.End += delta;
                 else if (range.End > start) range.End = start + value.Length;
+                range.End = Math.Max(range.End, range.Start);
             }
         }
     }
@@ -220,15 +224,16 @@ namespace Microsoft.Office.Interop.Word
     {
         private static readonly XNamespace w = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
         private static readonly XNamespace pkg = "http://schemas.microsoft.com/office/2006/xmlPackage";
+        private static readonly XNamespace m = "http://schemas.openxmlformats.org/officeDocument/2006/math";
 
-        public Document Document { get; }
+        internal Document Document { get; }
         public int Start { get; set; }
         public int End { get; set; }
         public Font Font { get; } = new Font();
         public WdLanguageID LanguageID { get; set; }
         public Find Find => new Find(this);
-        public InlineShapes InlineShapes { get; } = new InlineShapes();
-        public OMaths OMaths { get; } = new OMaths();
+        public InlineShapes InlineShapes => new InlineShapes(Pieces(false).Select(r => new InlineShape(r)));
+        public OMaths OMaths => new OMaths(Pieces(true).Select(r => new OMath(r)));
         public ContentControls ContentControls => new ContentControls(this);
         public Paragraphs Paragraphs => new Paragraphs(Document, this);
 
@@ -242,8 +247,19 @@ namespace Microsoft.Office.Interop.Word
         public string Text
         {
             get => Document.GetText(Start, End);
-            set => Document.Replace(Start, End, value ?? "");
+            set
+            {
+                var start = Start;
+                Document.Replace(Start, End, value ?? "");
+                Start = start;
+                End = start + (value ?? "").Length;
+            }
         }
+
+        /// <summary>The ranges of the pieces inside this range: formulas or inline shapes.</summary>
+        private IEnumerable<Range> Pieces(bool math) => Document.pieces
+            .Where(p => p.Range.Start >= Start && p.Range.End <= End && (p.Xml.Name.Namespace == m) == math)
+            .OrderBy(p => p.Range.Start).Select(p => Document.Range(p.Range.Start, p.Range.End)).ToList();
 
         public ContentControl ParentContentControl => Document.contentControls
             .Where(c => c.Range.Start <= Start && End <= c.Range.End).OrderBy(c => c.Range.End - c.Range.Start).FirstOrDefault();
@@ -257,11 +273,13 @@ namespace Microsoft.Office.Interop.Word
 
         public void InsertBreak(WdBreakType type) => Text = "\f";
 
-        public void Delete() => Text = "";
+        /// <summary>Deletes the text; the document's final paragraph mark stays, as in Word.</summary>
+        public void Delete() => Document.Range(Start, Math.Max(Start, Math.Min(End, Document.Content.End - 1))).Text = "";
 
+        /// <summary>As in Word, a range collapsed to its end stands before the document's final paragraph mark, not after it.</summary>
         public void Collapse(object direction)
         {
-            if ((WdCollapseDirection)direction == WdCollapseDirection.wdCollapseStart) End = Start; else Start = End;
+            if ((WdCollapseDirection)direction == WdCollapseDirection.wdCollapseStart) End = Start; else Start = End = Math.Min(End, Document.Content.End - 1);
         }
 
         public void Collapse(ref object direction) => Collapse(direction);
@@ -272,7 +290,10 @@ namespace Microsoft.Office.Interop.Word
 
         public void MoveEnd(ref object unit, ref object count) => MoveEnd((WdUnits)unit, (int)count);
 
-        /// <summary>The range as a flat OPC package: its paragraphs, with its content controls as tagged w:sdt elements.</summary>
+        /// <summary>
+        /// The range as a flat OPC package: its paragraphs, with its content controls as tagged w:sdt elements and its
+        /// pieces as the XML they came with.
+        /// </summary>
         public string WordOpenXML
         {
             get
@@ -285,12 +306,12 @@ namespace Microsoft.Office.Interop.Word
                     var pos = start;
                     foreach (var cc in Document.contentControls.Where(c => c.Range.Start >= start && c.Range.End <= start + part.Length).OrderBy(c => c.Range.Start))
                     {
-                        par.Add(Run(Document.GetText(pos, cc.Range.Start)),
+                        par.Add(Content(pos, cc.Range.Start),
                             new XElement(w + "sdt", new XElement(w + "sdtPr", new XElement(w + "tag", new XAttribute(w + "val", cc.Tag ?? ""))),
-                                new XElement(w + "sdtContent", Run(cc.Range.Text))));
+                                new XElement(w + "sdtContent", Content(cc.Range.Start, cc.Range.End))));
                         pos = cc.Range.End;
                     }
-                    par.Add(Run(Document.GetText(pos, start + part.Length)));
+                    par.Add(Content(pos, start + part.Length));
                     body.Add(par);
                     start += part.Length + 1;
                 }
@@ -301,29 +322,54 @@ namespace Microsoft.Office.Interop.Word
             }
         }
 
+        /// <summary>The text between two positions as runs, and the pieces in it.</summary>
+        private IEnumerable<XElement> Content(int from, int to)
+        {
+            foreach (var piece in Document.pieces.Where(p => p.Range.Start >= from && p.Range.Start < to).OrderBy(p => p.Range.Start))
+            {
+                yield return Run(Document.GetText(from, piece.Range.Start));
+                yield return new XElement(piece.Xml);
+                from = piece.Range.End;
+            }
+            yield return Run(Document.GetText(from, to));
+        }
+
         private static XElement Run(string text) => text.Length == 0 ? null
             : new XElement(w + "r", new XElement(w + "t", new XAttribute(XNamespace.Xml + "space", "preserve"), text));
 
-        /// <summary>Replaces the range with the paragraphs of a flat OPC package or document, keeping its tagged content controls.</summary>
+        /// <summary>
+        /// Replaces the range, and the content controls in it, with the paragraphs of a flat OPC package or document: their
+        /// text, tagged content controls, and pieces (a drawing's run, a formula) as one character each.
+        /// </summary>
         public void InsertXML(string XML)
         {
             var start = Start;
             var sb = new StringBuilder();
             var controls = new List<(int start, int end, string tag)>();
+            var pieces = new List<(int at, XElement xml)>();
             foreach (var par in XDocument.Parse(XML).Descendants(w + "body").Elements(w + "p"))
             {
                 if (sb.Length > 0) sb.Append('\r');
                 foreach (var element in par.Elements())
                 {
                     var from = sb.Length;
+                    if (element.Name.Namespace == m || element.Descendants(w + "drawing").Any())
+                    {
+                        pieces.Add((from, element));
+                        sb.Append('\u0001');
+                        continue;
+                    }
                     sb.Append(string.Concat(element.Descendants(w + "t").Select(t => t.Value)));
                     if (element.Name == w + "sdt")
                         controls.Add((from, sb.Length, (string)element.Element(w + "sdtPr")?.Element(w + "tag")?.Attribute(w + "val")));
                 }
             }
+            Document.contentControls.RemoveAll(c => c.Range.Start >= Start && c.Range.End <= End);
             Text = sb.ToString();
             foreach (var (from, to, tag) in controls)
                 Document.Range(start + from, start + to).ContentControls.Add(WdContentControlType.wdContentControlRichText).Tag = tag;
+            foreach (var (at, xml) in pieces)
+                Document.pieces.Add((Document.Range(start + at, start + at + 1), xml));
         }
     }
 
@@ -331,12 +377,10 @@ namespace Microsoft.Office.Interop.Word
     {
         public Range Range { get; }
         public string Tag { get; set; }
-        public WdContentControlType Type { get; }
 
-        internal ContentControl(Range range, WdContentControlType type)
+        internal ContentControl(Range range)
         {
             Range = range;
-            Type = type;
         }
 
         /// <summary>Removes the control; its text stays unless DeleteContents.</summary>
@@ -361,11 +405,10 @@ namespace Microsoft.Office.Interop.Word
             .Where(c => c.Range.Start >= range.Start && c.Range.End <= range.End).OrderBy(c => c.Range.Start).ToList();
 
         public int Count => Items.Count;
-        public ContentControl this[int index] => Items[index - 1];
 
         public ContentControl Add(WdContentControlType type)
         {
-            var control = new ContentControl(range.Document.Range(range.Start, range.End), type);
+            var control = new ContentControl(range.Document.Range(range.Start, range.End));
             range.Document.contentControls.Add(control);
             return control;
         }
@@ -376,11 +419,14 @@ namespace Microsoft.Office.Interop.Word
 
     public class Paragraph
     {
-        public Range Range { get; }
+        private readonly Range range;
+
+        /// <summary>A new range on each call, as in Word: moving it leaves the paragraph as it is.</summary>
+        public Range Range => range.Document.Range(range.Start, range.End);
 
         internal Paragraph(Range range)
         {
-            Range = range;
+            this.range = range;
         }
     }
 
@@ -413,7 +459,6 @@ namespace Microsoft.Office.Interop.Word
             }
         }
 
-        public int Count => Items.Count;
         public Paragraph First => Items.First();
 
         public Paragraph Add()
@@ -429,41 +474,58 @@ namespace Microsoft.Office.Interop.Word
 
     public class InlineShape
     {
-        public Range Range { get; set; }
+        public Range Range { get; }
+
+        internal InlineShape(Range range)
+        {
+            Range = range;
+        }
     }
 
     public class OMath
     {
-        public Range Range { get; set; }
+        public Range Range { get; }
+
+        internal OMath(Range range)
+        {
+            Range = range;
+        }
     }
 
     public class InlineShapes : List<InlineShape>
     {
+        internal InlineShapes(IEnumerable<InlineShape> shapes) : base(shapes) { }
+
         public new InlineShape this[int index] => base[index - 1];
     }
 
     public class OMaths : List<OMath>
     {
+        internal OMaths(IEnumerable<OMath> formulas) : base(formulas) { }
+
         public new OMath this[int index] => base[index - 1];
     }
 
+    /// <summary>A table cell: a document of its own, whose whole content is its range (a new one on each call).</summary>
     public class Cell
     {
-        public Range Range { get; } = new Document().Content;
+        private readonly Document document = new Document();
+
+        public Range Range => document.Content;
     }
 
     public class Row
     {
         private readonly Table table;
-        public List<Cell> CellList { get; }
+        private readonly List<Cell> cells;
 
         internal Row(Table table, int columns)
         {
             this.table = table;
-            CellList = Enumerable.Range(0, columns).Select(_ => new Cell()).ToList();
+            cells = Enumerable.Range(0, columns).Select(_ => new Cell()).ToList();
         }
 
-        public Cells Cells => new Cells(CellList);
+        public Cells Cells => new Cells(cells);
 
         public void Delete() => table.RowList.Remove(this);
     }
@@ -511,8 +573,9 @@ namespace Microsoft.Office.Interop.Word
     public class Table
     {
         internal readonly List<Row> RowList = new List<Row>();
+        private readonly Range range;
 
-        public Range Range { get; }
+        public Range Range => range.Document.Range(range.Start, range.End);
         public string Descr { get; set; }
         public bool AllowAutoFit { get; set; }
         public Columns Columns { get; } = new Columns();
@@ -520,7 +583,7 @@ namespace Microsoft.Office.Interop.Word
 
         internal Table(Range range, int rows, int columns)
         {
-            Range = range;
+            this.range = range;
             Columns.Count = columns;
             for (int i = 0; i < rows; i++) Rows.Add();
         }
@@ -533,7 +596,7 @@ namespace Microsoft.Office.Interop.Word
     public class Tables : IEnumerable<Table>
     {
         private readonly Document document;
-        private readonly List<Table> tables = new List<Table>();
+        internal readonly List<Table> tables = new List<Table>();
 
         internal Tables(Document document)
         {

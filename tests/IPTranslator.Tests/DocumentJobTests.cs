@@ -1,10 +1,13 @@
 using System;
 using System.Linq;
+using System.Xml.Linq;
 using IPTranslator.Client;
 using IPTranslator.Client.UI;
+using IPTranslator.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Office.Tools.Word;
 using NLP.Common.Models;
+using NLP.Common.OpenXml;
 using Xunit;
 using Word = Microsoft.Office.Interop.Word;
 
@@ -38,6 +41,10 @@ namespace IPTranslator.Tests
         }
 
         private Word.Document Document => word.ActiveDocument;
+
+        /// <summary>The elements and text of a package's body, in order.</summary>
+        private static string Body(string xml) => string.Join(" ", XElement.Parse(xml).Descendants(OpenXmlDocument.w_body).Single()
+            .DescendantNodes().Select(n => n is XElement e ? e.Name.LocalName : n.ToString()));
 
         private static IPTranslatorRoot Data(Word.Document document) => IPTranslatorRootSerializer.Parse(document.CustomXMLParts.Single().XML);
 
@@ -142,6 +149,34 @@ namespace IPTranslator.Tests
             Assert.Null(Data(Document).DocumentCustomRef);
             Assert.Equal(2, Data(first).GetSegments(s => true).Count());
             Assert.Equal("R-1", Data(first).DocumentCustomRef);
+        }
+
+        [Fact]
+        public void ShapesAndFormulasAreSubstitutedByKeysAndPutBack()
+        {
+            const string picture = "<w:r><w:drawing><wp:inline><wp:docPr id='1' name='Picture 1'/></wp:inline></w:drawing></w:r>";
+            const string formula = "<m:oMath><m:r><m:t>E=mc2</m:t></m:r></m:oMath>";
+            Document.Range(0, Text.Length - 1).InsertXML("<pkg:package xmlns:pkg='http://schemas.microsoft.com/office/2006/xmlPackage'><pkg:part pkg:name='/word/document.xml'><pkg:xmlData>" +
+                "<w:document xmlns:w='http://schemas.openxmlformats.org/wordprocessingml/2006/main' xmlns:m='http://schemas.openxmlformats.org/officeDocument/2006/math' " +
+                "xmlns:wp='http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing'><w:body>" +
+                $"<w:p><w:r><w:t xml:space='preserve'>The valve </w:t></w:r>{picture}<w:r><w:t xml:space='preserve'> opens.</w:t></w:r></w:p><w:p>{formula}</w:p>" +
+                "</w:body></w:document></pkg:xmlData></pkg:part></pkg:package>");
+            var original = Document.Content.WordOpenXML;
+
+            manager.SubstituteInlineShapes();
+
+            var table = InlineShapeUtils.GetSubstitutionTable(new Microsoft.Office.Tools.Word.Document(Document));
+            Assert.StartsWith("The valve [:1:] opens.\r[:2:]\r", Document.Content.Text);
+            Assert.Empty(Document.Content.InlineShapes);
+            Assert.Equal(new[] { "[:1:]", "[:2:]" }, table.Rows.Skip(1).Select(r => r.Cells[1].Range.Text));
+            Assert.Equal((1, 0, 0, 1), (table.Rows[2].Cells[2].Range.InlineShapes.Count, table.Rows[2].Cells[2].Range.OMaths.Count,
+                table.Rows[3].Cells[2].Range.InlineShapes.Count, table.Rows[3].Cells[2].Range.OMaths.Count));
+
+            manager.UnsubstituteInlineShapes();
+
+            Assert.Null(InlineShapeUtils.GetSubstitutionTable(new Microsoft.Office.Tools.Word.Document(Document)));
+            Assert.Equal(Body(original), Body(Document.Content.WordOpenXML));
+            Assert.Empty(Document.ContentControls);
         }
     }
 }
