@@ -96,7 +96,7 @@ namespace IPTranslator
 
         private TranslatorPopup GetPopup()
         {
-            return popup ??= new TranslatorPopup(ServiceProvider.GetRequiredService<ITranslatorClientFactory>(), ServiceProvider.GetRequiredService<TranslatorOptions>(), ApplySegment);
+            return popup ??= new TranslatorPopup(ServiceProvider.GetRequiredService<ITranslatorClientFactory>(), ServiceProvider.GetRequiredService<TranslatorOptions>(), ApplySegment, Entry_Added);
         }
 
         /// <summary>Writes the popup's segment into the document and the data.</summary>

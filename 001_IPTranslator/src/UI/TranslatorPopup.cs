@@ -11,14 +11,15 @@ using NLP.Common.Models;
 namespace IPTranslator.UI
 {
     /// <summary>
-    /// The translator popup: hosts the WPF TranslatorView for the active segment; Apply hands the segment to the add-in.
+    /// The translator popup: hosts the WPF TranslatorView for the active segment; Apply hands the segment to the add-in,
+    /// a glossary entry chosen in the view goes to the add-in's glossary.
     /// </summary>
     internal class TranslatorPopup : Form
     {
         private readonly TranslatorView view;
         private readonly Func<Segment, Segment> apply;
 
-        public TranslatorPopup(ITranslatorClientFactory clientFactory, TranslatorOptions options, Func<Segment, Segment> apply)
+        public TranslatorPopup(ITranslatorClientFactory clientFactory, TranslatorOptions options, Func<Segment, Segment> apply, EventHandler<DictionaryEntryEventArgs> entryAdded)
         {
             this.apply = apply;
             Text = "IP.Translator";
@@ -30,6 +31,7 @@ namespace IPTranslator.UI
 
             view = new TranslatorView(clientFactory, options);
             view.Apply += View_Apply;
+            view.EntryAdded += entryAdded;
             Controls.Add(new ElementHost { Dock = DockStyle.Fill, Child = view });
             FormClosing += (s, e) =>
             {

@@ -123,9 +123,10 @@ internal class TranslatorController
 
 	public void SetSourceAsTranslation(Stage stage)
 	{
-		GetSegment().SetSourceAsTranslation(Stage.Human);
-		State!.HasChanges = true;
+		State!.Segment = GetSegment().SetSourceAsTranslation(Stage.Human);
+		State.HasChanges = true;
 		ViewModel.HasChanges = true;
+		UpdateViewModel("set source as translation");
 	}
 
 	private async Task Translate(int? fromTextPosition = null, string? append = null)
@@ -136,7 +137,7 @@ internal class TranslatorController
 		targetChangeLast = DateTime.Now;
 
 		var target = "";
-		if (fromTextPosition is > 0 and var p && (p < State.Segment.TargetText?.Length))
+		if (fromTextPosition is > 0 and var p && (p <= State.Segment.TargetText?.Length))
 		{
 			var from = TextUtils.MoveToPreviousBoundary(State.Segment.TargetText!, fromTextPosition.Value);
 			target = State.Segment.TargetText!.Remove(from);
@@ -520,6 +521,8 @@ internal class TranslatorController
 			return false;
 
 		State.Segment = State.Segment.UpdateTarget(text);
+		State.HasChanges = true;
+		ViewModel.HasChanges = true;
 		var targetChangeTime = DateTime.Now;
 		targetChangeLast = targetChangeTime;
 
@@ -529,9 +532,6 @@ internal class TranslatorController
 		// anyway prevent stale alignment in the case user has replaced the whole text or undo-ed back to previous
 		if (targetChangeLast == targetChangeTime)
 			await Align();
-
-		State.HasChanges = true;
-		ViewModel.HasChanges = true;
 
 		return true;
 	}
@@ -593,6 +593,7 @@ internal class TranslatorController
 	internal void OnApplied(Segment? segment)
 	{
 		State!.HasChanges = false;
+		State.Segment = segment!;
 		ViewModel.HasChanges = false;
 		ViewModel.Segment = segment;
 	}

@@ -44,6 +44,12 @@ namespace IPTranslator.Client.UI.ViewModels
         [DependsOn(nameof(Segment))]
         public string SourceText => Segment?.SourceText ?? "";
 
+        /// <summary>The glossary terms of the source that the target misses, in one line.</summary>
+        [DependsOn(nameof(DictionaryAlignment))]
+        public string MissingTerms => DictionaryAlignment.Misses?.Count > 0
+            ? "Glossary terms missing: " + string.Join("; ", DictionaryAlignment.Misses.SelectMany(m => m.Entries).Select(e => $"{e.SourceText} → {e.TargetText}").Distinct())
+            : "";
+
         private void Set<T>(ref T field, T value, [CallerMemberName] string? name = null)
         {
             field = value;
