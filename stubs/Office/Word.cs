@@ -252,7 +252,6 @@ namespace Microsoft.Office.Interop.Word
                 var start = Start;
                 Document.Replace(Start, End, value ?? "");
                 Start = start;
-                End = start + (value ?? "").Length;
             }
         }
 
