@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using NLP.Common.Models;
+using NLP.Common.Text;
 using Xunit;
 
 namespace NLPCommon.Tests
@@ -44,6 +45,14 @@ namespace NLPCommon.Tests
             Assert.Equal(new[] { "It is made of steel.", "It is of the pump." }, result.SourceFuture);
             Assert.Empty(result.SourcePast);
             Assert.Equal(new[] { "It is made of steel.\n\n" }, context.GetContext("s2", 500, 300).SourcePast);
+        }
+
+        [Fact]
+        public void SupportGraphKeepsLowerScoringNeighboursOnceBuilt()
+        {
+            var graph = new SupportGraph(new[] { ("a", "valve housing cover"), ("b", "valve housing cover steel"), ("c", "valve pump motor flange seal") }, "en");
+
+            Assert.Equal(new[] { "b", "c" }, graph.Edges["a"].OrderBy(id => id));
         }
 
         [Fact]

@@ -18,6 +18,8 @@ namespace NLPCommon.Tests
             var de = Stemmer.Get("de");
             Assert.Equal("ventil", de.Stem("Ventile"));
             Assert.Equal("haus", de.StemAggressive("Häuser"));
+            Assert.Equal(de.StemAggressive("ging"), de.StemAggressive("gegangen"));
+            Assert.Equal("helf", de.StemAggressive("geholfen"));
             Assert.Equal(new[] { "Ventil", "Ventils" }, de.StemAll("Ventils"));
             Assert.Contains("en", de.Ends("ventil"));
 
@@ -40,6 +42,8 @@ namespace NLPCommon.Tests
 
             Assert.Equal(new[] { "ball valve -> Kugelventil [[4-14]]*", "valve -> Ventil [[23-29]]", "valve -> Ventil [[9-14]]?" }, found.Select(a => a.ToString()));
             Assert.Equal(new TextRange(25, 7), finder.FindInTargetText("Das Kugelventil und zwei Ventile").Last().Range);
+            Assert.Equal(new[] { "open valve -> Ventil offen [[0-13]]", "open -> offen [[8-13]]?" }, DictionaryFinder.FindInTargetText(
+                new[] { new DictionaryEntry("open", "offen", false), new DictionaryEntry("open valve", "Ventil offen", false) }, "Ventile offen", "de").Select(a => a.ToString()));
             Assert.Empty(finder.FindInSourceText(" "));
         }
 
@@ -106,6 +110,7 @@ namespace NLPCommon.Tests
             Assert.True(WordSimilarityScores.WeightedDifferenceScore("valve", "valves") > 0.8);
             Assert.True(WordSimilarityScores.WeightedDifferenceScore("valve", "valves") > WordSimilarityScores.WeightedDifferenceScore("valve", "calves"));
             Assert.Equal(0.0, WordSimilarityScores.WeightedDifferenceScore("valve", "pump"));
+            Assert.True(WordSimilarityScores.WeightedDifferenceScore("valve", "valva") > 0.7);
         }
     }
 }

@@ -35,6 +35,15 @@ namespace NLPCommon.Tests
         }
 
         [Fact]
+        public void RunsInsideHyperlinksAndSmartTagsAreRead()
+        {
+            var (text, _) = OpenXmlDocument.GetRevisedText($"<w:p {W}><w:r><w:t xml:space=\"preserve\">See </w:t></w:r><w:hyperlink><w:r><w:t>EP 1</w:t></w:r></w:hyperlink>" +
+                "<w:smartTag><w:r><w:t xml:space=\"preserve\"> here</w:t></w:r></w:smartTag></w:p>", true, false);
+
+            Assert.Equal("See EP 1 here", text);
+        }
+
+        [Fact]
         public void MathLettersBecomePlainFormattedLetters()
         {
             var (text, ranges) = OpenXmlDocument.GetRevisedText($"<w:r {W}><w:t>\U0001D400\U0001D401 x</w:t></w:r>", true, true);

@@ -45,6 +45,16 @@ namespace NLPCommon.Tests
         }
 
         [Fact]
+        public void FormatsCompareByTheirValues()
+        {
+            var arial = new Format { Bold = true, Font = new Font { Ascii = "Arial" } };
+
+            Assert.True(Format.Equals(arial, new Format { Bold = true, Font = new Font { Ascii = "Arial", HAnsi = "" } }));
+            Assert.False(Format.Equals(arial, new Format { Bold = true, Font = new Font { Ascii = "Arial", HAnsi = "" } }, exact: true));
+            Assert.False(Format.Equals(arial, new Format { Bold = true, Font = new Font { Ascii = "Cambria" } }));
+        }
+
+        [Fact]
         public void AlignmentThatDoesNotFitItsRangesIsDropped()
         {
             var xml = IPTranslatorRootSerializer.ToString(MakeRoot()).Replace("trgr=\"0-3 4-6 11-6\"", "trgr=\"0-3 4-6\"");

@@ -62,7 +62,7 @@ namespace NLP.Common.Dictionaries
             var similar = FindSimilar(entries.Where(e => !e.IsLiteral), targetText, targetLanguage, e => e.TargetText);
 
             var results = new List<DictionaryActiveEntry>();
-            foreach (var active in exact.Concat(similar))
+            foreach (var active in exact.Concat(similar).OrderByDescending(a => a.Range.Length))
             {
                 if (results.Any(a => a.Range.Equals(active.Range) && a.Entry == active.Entry))
                     continue;

@@ -64,7 +64,7 @@ namespace NLP.Common.Models
 
         public override int GetHashCode()
         {
-            return SourceText.GetHashCode() ^ TargetText.GetHashCode() ^ IsLiteral.GetHashCode();
+            return (SourceText?.GetHashCode() ?? 0) ^ (TargetText?.GetHashCode() ?? 0) ^ IsLiteral.GetHashCode();
         }
 
         public bool Equals(DictionaryEntry other)

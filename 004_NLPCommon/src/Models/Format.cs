@@ -32,7 +32,7 @@ namespace NLP.Common.Models
             if (a == null && b == null) return true;
             if (a == null || b == null) return false;
 
-            return a.Equals(b);
+            return a.Equals(b, exact);
         }
 
         public bool Equals(Font other, bool exact)
@@ -46,7 +46,7 @@ namespace NLP.Common.Models
 
         private static bool IsEqual(string a, string b, bool exact)
         {
-            if (!exact && (string.IsNullOrWhiteSpace(a) == string.IsNullOrWhiteSpace(b))) return true;
+            if (!exact && string.IsNullOrWhiteSpace(a) && string.IsNullOrWhiteSpace(b)) return true;
             return a == b;
         }
 

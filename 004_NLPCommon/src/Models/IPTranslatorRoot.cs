@@ -218,7 +218,7 @@ namespace NLP.Common.Models
 
             TranslationMemories.Remove(tm);
 
-            Segments.RemoveAll(s => s.SegId.StartsWith(prefix));
+            lock (syncRoot) Segments.RemoveAll(s => s.SegId.StartsWith(prefix));
         }
 
         public bool LoadTranslationMemory(string path, bool force)
@@ -245,9 +245,12 @@ namespace NLP.Common.Models
                         {
                             var seg = new Segment(tm.Path, s, t, z);
 
-                            if (!Segments.Any(s => s.SegId == seg.SegId))
+                            lock (syncRoot)
                             {
-                                Segments.Add(seg);
+                                if (!Segments.Any(s => s.SegId == seg.SegId))
+                                {
+                                    Segments.Add(seg);
+                                }
                             }
                         }
                     }

@@ -272,6 +272,8 @@ public static class IPTranslatorRootSerializer
     {
         return new DictionaryXml()
         {
+            SourceLanguage = dictionary.SourceLanguage,
+            TargetLanguage = dictionary.TargetLanguage,
             Entries = dictionary.Entries.Select(e => new DictionaryEntryXml
             {
                 SourceText = e.SourceText,

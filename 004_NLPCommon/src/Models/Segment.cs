@@ -86,7 +86,8 @@ namespace NLP.Common.Models
 				TargetFormattedRanges = this.TargetFormattedRanges?.ToList() ?? new List<FormattedTextRange>(),
 				AlignmentScores = this.AlignmentScores?.ToArray() ?? new byte[0],
 
-				Stage = this.Stage
+				Stage = this.Stage,
+				FromTranslationMemory = this.FromTranslationMemory
 			};
 			return segment;
 		}

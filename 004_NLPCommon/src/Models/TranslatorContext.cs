@@ -56,9 +56,9 @@ namespace NLP.Common.Models
 
                     if (changed)
                     { 
+                        BuildSupportGraph();
                         orderedSegIds = newSegIds;
                         sourceHash = sourceHashNew;
-                        BuildSupportGraph();
                     }
                 }
                 catch (Exception ex)

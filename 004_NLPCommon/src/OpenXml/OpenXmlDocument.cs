@@ -32,6 +32,8 @@ namespace NLP.Common.OpenXml {
 		public static readonly XName w_run = w_ns + "r";
 		public static readonly XName w_runProps = w_ns + "rPr";
 		public static readonly XName w_ins = w_ns + "ins";
+		public static readonly XName w_hyperlink = w_ns + "hyperlink";
+		public static readonly XName w_smartTag = w_ns + "smartTag";
 		public static readonly XName w_text = w_ns + "t";
 		public static readonly XName w_tab = w_ns + "tab";
 		public static readonly XName w_ptab = w_ns + "ptab";
@@ -142,9 +144,9 @@ namespace NLP.Common.OpenXml {
 			} else if(xcontainer.Name == w_run) {
 				xruns = new List<XElement> { xcontainer };
 			} else {
-				xruns = xcontainer.Elements()
-					.Where(x => x.Name == w_run || x.Name == w_ins)
-					.SelectMany(x => x.Name == w_ins ? x.Elements(w_run) : (IEnumerable<XElement>)new[] { x })
+				var wrappers = new[] { w_ins, w_hyperlink, w_smartTag, w_contentControl, w_contentControlContent };
+				xruns = xcontainer.Descendants(w_run)
+					.Where(x => x.Ancestors().TakeWhile(a => a != xcontainer).All(a => wrappers.Contains(a.Name)))
 					.ToList();
 			}
 			foreach (var x in xruns) {

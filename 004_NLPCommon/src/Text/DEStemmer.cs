@@ -52,7 +52,7 @@ namespace NLP.Common.Text
             var pre = verbform_prefix.Match(stem);
             if (pre.Success && stem.Length > pre.Length)
             {
-                var verbform = stem.Substring(pre.Length);
+                var verbform = pre.Value != "ge" ? stem.Substring(pre.Length) : stem;
                 verbform = GetVerbGroundForm(verbform);
                 stem = (pre.Value != "ge" ? pre.Value : "") + verbform; // "ging" -> "gehging" since pre is ge; "gegangen" would otherwise be handled correctly with "gegang"->"geh". Prevent doubles.
             }

@@ -41,8 +41,9 @@ namespace NLP.Common.Text
                         Nodes.Add(id, values);
                         wordCounter.Inc(values, 1);
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        Log.Error(e, "Failed to add source {@Id} to the support graph.", id);
                     }
                 }
             }
@@ -83,12 +84,12 @@ namespace NLP.Common.Text
         private void BuildEdges()
         {
             var keys = Nodes.Keys.ToList();
+            var tasks = new List<Task>();
             int batchSize = keys.Count / Environment.ProcessorCount + 1;
             for (int i = 0; i < keys.Count; i += batchSize)
             {
                 var batch = keys.Skip(i).Take(batchSize);
-#pragma warning disable CS4014 // Da auf diesen Aufruf nicht gewartet wird, wird die Ausführung der aktuellen Methode fortgesetzt, bevor der Aufruf abgeschlossen ist. Erwägen Sie, den Rückgabewert des Erwartungsoperators zu übernehmen.
-                Task.Run(() =>
+                tasks.Add(Task.Run(() =>
                 {
                     foreach (var cur in batch)
                     {
@@ -109,7 +110,7 @@ namespace NLP.Common.Text
                                     var othValue = Nodes[oth];
 
                                     var score = ComputeScore(curSet, othValue);
-                                    if (score > 0.001 && score > bestOthers.Min.score)
+                                    if (score > 0.001 && (bestOthers.Count < 20 || score > bestOthers.Min.score))
                                     {
                                         bestOthers.Add((score, oth));
                                         if (bestOthers.Count > 20)
@@ -130,9 +131,9 @@ namespace NLP.Common.Text
                             Log.Error(e, "Failed to build support graph edges for batch.");
                         }
                     }
-                });
-#pragma warning restore CS4014 // Da auf diesen Aufruf nicht gewartet wird, wird die Ausführung der aktuellen Methode fortgesetzt, bevor der Aufruf abgeschlossen ist. Erwägen Sie, den Rückgabewert des Erwartungsoperators zu übernehmen.
+                }));
             }
+            Task.WaitAll(tasks.ToArray());
         }
 
         private double ComputeScore(HashSet<string> curSet, List<string> othValue)

@@ -46,7 +46,11 @@ namespace NLP.Common.Text
                     }
 
                     if (!found)
-                        return 0;
+                    {
+                        if (qry_i + maxDistQry <= qry_word.Length && key_j + maxDistKey <= key_word.Length)
+                            return 0;
+                        break;
+                    }
                 }
             }
             if (qry_i < qry_word.Length || key_j < key_word.Length)
