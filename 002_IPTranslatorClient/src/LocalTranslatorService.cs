@@ -97,6 +97,7 @@ namespace IPTranslator.Client
                 }
             }
 
+            serviceProcess?.Dispose();
             serviceProcess = Process.Start(startInfo);
 
             //Wait until the new local process instance is ready.
@@ -130,6 +131,7 @@ namespace IPTranslator.Client
 
                 //Wait for it to stop or cancel after the timeout.
                 var result = await Task.Run(() => serviceProcess.WaitForExit(StopTimeoutMilliseconds));
+                serviceProcess.Dispose();
                 serviceProcess = null;
                 return result;
             }

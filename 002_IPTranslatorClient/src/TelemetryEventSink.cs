@@ -24,8 +24,8 @@ namespace IPTranslator.Client {
                 var report = new TelemetryReportDto {
                     Timestamp = logEvent.Timestamp,
                     Type = logEvent.Level == LogEventLevel.Verbose ? TelemetryType.Trace
-                        : logEvent.Level == LogEventLevel.Warning ? TelemetryType.Error
-                        : logEvent.Level == LogEventLevel.Error ? TelemetryType.Fatal : TelemetryType.Event,
+                        : logEvent.Level == LogEventLevel.Error ? TelemetryType.Error
+                        : logEvent.Level == LogEventLevel.Fatal ? TelemetryType.Fatal : TelemetryType.Event,
                     Message = message,
                     Details = logEvent.Exception?.ToString(),
                     Data = this.ToJObject(logEvent.Properties)

@@ -233,8 +233,8 @@ namespace IPTranslator.Client
         {
             try
             {
-                CancellationToken cancel = new CancellationTokenSource(timeout).Token;
-                await Ping(new PingAction.Request { }, cancel);
+                using var cancelSource = new CancellationTokenSource(timeout);
+                await Ping(new PingAction.Request { }, cancelSource.Token);
                 return true;
             }
             catch (Exception)

@@ -51,7 +51,7 @@ namespace IPTranslatorClient.Tests
             var logger = new LoggerConfiguration().WriteTo.TelemetryEventSink(url, LogEventLevel.Warning).CreateLogger();
 
             logger.Information("Not reported.");
-            logger.Warning("Segment {SegId} failed.", "A1");
+            logger.Error("Segment {SegId} failed.", "A1");
 
             var report = JObject.Parse((await received).body);
             Assert.Equal("Segment \"A1\" failed.", (string)report["Message"]);
