@@ -66,6 +66,7 @@ internal class TranslatorController
 
 			if (segment is null)
 			{
+				ViewModel.IsTranslating = false;
 				State = null;
 				UpdateViewModel("null");
 				return;
@@ -97,6 +98,7 @@ internal class TranslatorController
 		catch (Exception ex)
 		{
 			Logger.Error(ex, "Failed to set segment {@SegId}.", segment?.SegId);
+			ViewModel.IsTranslating = false;
 			OnError(ex, null);
 		}
 	}
@@ -123,7 +125,7 @@ internal class TranslatorController
 
 	public void SetSourceAsTranslation(Stage stage)
 	{
-		State!.Segment = GetSegment().SetSourceAsTranslation(Stage.Human);
+		State!.Segment = GetSegment().SetSourceAsTranslation(stage);
 		State.HasChanges = true;
 		ViewModel.HasChanges = true;
 		UpdateViewModel("set source as translation");
@@ -286,7 +288,7 @@ internal class TranslatorController
 		{
 			if (!timeoutToken.IsCancellationRequested)
 				return;
-			throw;
+			throw new TimeoutException("The operation timed out. Please, try again.");
 		}
 		finally
 		{
@@ -376,7 +378,8 @@ internal class TranslatorController
 		if (string.IsNullOrWhiteSpace(source))
 			return new List<string>();
 		var client = ClientFactory.Create();
-		var timeoutToken = new CancellationTokenSource(glossaryTimeout).Token;
+		using var timeoutSource = new CancellationTokenSource(glossaryTimeout);
+		var timeoutToken = timeoutSource.Token;
 		try
 		{
 			source = NormalizePhrase(source);
@@ -452,8 +455,8 @@ internal class TranslatorController
 		await AbortTranslateOrAlign();
 		targetChangeLast = DateTime.Now;
 
-		var from = TextUtils.MoveToPreviousBoundary(State.Segment.TargetText!, textPosition);
-		var target = State.Segment.TargetText!.Remove(from);
+		var from = TextUtils.MoveToPreviousBoundary(State.Segment.TargetText ?? "", textPosition);
+		var target = (State.Segment.TargetText ?? "").Remove(from);
 
 		ViewModel.Error = null;
 		var source = State.GetSource();

@@ -57,6 +57,10 @@ namespace IPTranslator.Client.UI.Utils
 
                     charCount += runText.Length;
                 }
+                else if (p.GetPointerContext(LogicalDirection.Forward) == TextPointerContext.ElementEnd && p.GetAdjacentElement(LogicalDirection.Forward) is Paragraph)
+                {
+                    charCount += 2; // the "\r\n" that the text has after each paragraph
+                }
 
                 // Move to the next context position
                 p = p.GetNextContextPosition(LogicalDirection.Forward);
@@ -104,6 +108,10 @@ namespace IPTranslator.Client.UI.Utils
                     }
 
                     charCount += runText.Length;
+                }
+                else if (p.GetPointerContext(LogicalDirection.Forward) == TextPointerContext.ElementEnd && p.GetAdjacentElement(LogicalDirection.Forward) is Paragraph)
+                {
+                    charCount += 2; // the "\r\n" that the text has after each paragraph
                 }
 
                 p = p.GetNextContextPosition(LogicalDirection.Forward);

@@ -141,21 +141,13 @@ namespace IPTranslator.Client.UI.Views
             {
                 if (this.sourceText.Text != this.Entry.SourceText)
                 {
-                    if (string.IsNullOrEmpty(this.sourceText.Text))
-                    {
-                        this.prvSource = this.Entry.SourceText;
-                    }
-
+                    this.prvSource = this.Entry.SourceText;
                     this.sourceText.Text = this.Entry.SourceText;
                 }
 
                 if (this.targetText.Text != this.Entry.TargetText)
                 {
-                    if (string.IsNullOrEmpty(this.targetText.Text))
-                    {
-                        this.prvTarget = this.Entry.TargetText;
-                    }
-
+                    this.prvTarget = this.Entry.TargetText;
                     this.targetText.Text = this.Entry.TargetText;
                 }
 

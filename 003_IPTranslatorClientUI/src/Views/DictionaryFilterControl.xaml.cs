@@ -30,6 +30,7 @@ namespace IPTranslator.Client.UI.Views
             this.symbolCheckBox.IsChecked = null;
             this.symbolCheckBox.Checked += this.SymbolCheckBox_CheckChanged;
             this.symbolCheckBox.Unchecked += this.SymbolCheckBox_CheckChanged;
+            this.symbolCheckBox.Indeterminate += this.SymbolCheckBox_CheckChanged;
 
             this.actionButton.Click += this.ActionButton_Click;
         }
