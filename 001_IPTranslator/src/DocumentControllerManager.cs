@@ -272,9 +272,7 @@ namespace IPTranslator
         private IPTranslatorRoot EnsureRoot()
         {
             var model = State.Model ?? throw new InvalidOperationException("Select a model first.");
-            root ??= LoadRoot(Document) ?? new IPTranslatorRoot();
-            root.SourceLanguage = model.SourceLanguage;
-            root.TargetLanguage = model.TargetLanguage;
+            root ??= LoadRoot(Document) ?? new IPTranslatorRoot { SourceLanguage = model.SourceLanguage, TargetLanguage = model.TargetLanguage };
             return root;
         }
 

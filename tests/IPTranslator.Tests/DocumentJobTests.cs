@@ -91,8 +91,10 @@ namespace IPTranslator.Tests
             Assert.Single(Document.ContentControls);
 
             Select(17, 33);
+            manager.SelectModel("deen-f1");
             manager.MakeSegment();
             var data = Data(Document);
+            Assert.Equal(("en", "de"), (data.SourceLanguage, data.TargetLanguage));
             Assert.Equal(new[] { ("The valve opens.", 0), ("It closes again.", 1) },
                 Document.ContentControls.Select(c => (data.GetSegment(c.Tag).SourceText, data.GetSegment(c.Tag).Order)));
             Assert.Equal(2, data.GetSegments(s => true).Count());

@@ -107,6 +107,11 @@ namespace IPTranslator.Utils
         }
       }
 
+      if (errors.Any())
+      {
+        throw new Exception($"At least one error has occured:\n{string.Join("\n", errors)}");
+      }
+
       return count;
     }
 
