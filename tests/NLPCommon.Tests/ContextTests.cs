@@ -1,6 +1,4 @@
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using NLP.Common.Models;
 using NLP.Common.Text;
 using Xunit;
@@ -21,24 +19,12 @@ namespace NLPCommon.Tests
             return root;
         }
 
-        private static SegmentContext WaitForSupport(TranslatorContext context, string segId)
-        {
-            var watch = Stopwatch.StartNew();
-            var result = context.GetContext(segId, 500, 300);
-            while (result.SourceSupport.Count == 0 && watch.ElapsedMilliseconds < 5000)
-            {
-                Thread.Sleep(20);
-                result = context.GetContext(segId, 500, 300);
-            }
-            return result;
-        }
-
         [Fact]
         public void ContextHoldsPastSupportAndFuture()
         {
             var context = new TranslatorContext(MakeRoot(), build: true);
 
-            var result = WaitForSupport(context, "s0");
+            var result = context.GetContext("s0", 500, 300);
 
             Assert.Equal(new[] { "The valve housing withstands pressure.\n\n" }, result.SourceSupport);
             Assert.Equal(new[] { "Das Ventilgehäuse hält Druck stand.\n\n" }, result.TargetSupport);
@@ -59,7 +45,7 @@ namespace NLPCommon.Tests
         public void StopWordsAloneGiveNoSupportAndResetDropsIt()
         {
             var context = new TranslatorContext(MakeRoot(), build: true);
-            Assert.NotEmpty(WaitForSupport(context, "s0").SourceSupport);
+            Assert.NotEmpty(context.GetContext("s0", 500, 300).SourceSupport);
 
             Assert.Empty(context.GetContext("s1", 500, 300).SourceSupport);
 
