@@ -54,7 +54,7 @@ namespace NLP.Common.Dictionaries
         /// <param name="dictionary">Dictionary entries to match with text.</param>
         /// <param name="segment">Segment containing the text to match with dictionary entries.</param>
         /// <returns>The list of matched dictionary entries (including the pairing of ranges) and a list with unmatched entries.</returns>
-        public (IReadOnlyList<DictionaryMatch> Matches, IReadOnlyList<DictionaryMiss> misses) Match(IReadOnlyList<DictionaryEntry> dictionary, Segment segment)
+        public (IReadOnlyList<DictionaryMatch> Matches, IReadOnlyList<DictionaryMiss> Misses) Match(IReadOnlyList<DictionaryEntry> dictionary, Segment segment)
         {
             if (!segment.HasAlignment)
             {
@@ -74,7 +74,7 @@ namespace NLP.Common.Dictionaries
         /// <param name="targetRanges">The target ranges.</param>
         /// <param name="alignmentScore">The alignment score.</param>
         /// <returns>The dictionary matches and missed matches.</returns>
-        public (IReadOnlyList<DictionaryMatch> Matches, IReadOnlyList<DictionaryMiss> misses) Match(
+        public (IReadOnlyList<DictionaryMatch> Matches, IReadOnlyList<DictionaryMiss> Misses) Match(
             IReadOnlyList<DictionaryEntry> dictionary,
             string sourceText,
             string targetText,
@@ -165,7 +165,7 @@ namespace NLP.Common.Dictionaries
             HashSet<TextRange> sourceUsed,
             HashSet<TextRange> targetUsed)
         {
-            var bestSC = new List<DictionaryMatch>();
+            var matches = new List<DictionaryMatch>();
             foreach (var (sourceMatch, targetMatch, matchScore) in pairs)
             {
                 if (sourceMatch.Ranges.Any(g => sourceUsed.Contains(g)))
@@ -178,7 +178,7 @@ namespace NLP.Common.Dictionaries
                     continue;
                 }
 
-                bestSC.Add(new DictionaryMatch
+                matches.Add(new DictionaryMatch
                 {
                     Entry = sourceMatch.Entry,
                     SourceRanges = sourceMatch.Ranges.Select(g => new TextRange(g.Start, g.Length)).ToList(),
@@ -188,7 +188,7 @@ namespace NLP.Common.Dictionaries
                 targetUsed.UnionWith(targetMatch.Ranges);
             }
 
-            return bestSC;
+            return matches;
         }
 
         /// <summary>
@@ -322,10 +322,10 @@ namespace NLP.Common.Dictionaries
                 ranges.Where(range => range.IsValid)
                     .Select(range => (range, text: range.GetText(text)))
                     .SelectMany(a => a.text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries),
-                                              (a, token_text) => (a, token_text))
-                    .Select(a => (a, stem: stemmer.Stem(a.token_text)))
-                    .Select(a => (a, mini: stemmer.StemAggressive(a.Item1.token_text)))
-                    .Select(a => (new Token(a.Item1.Item1.token_text, a.Item1.stem, a.mini), a.Item1.Item1.a.range))
+                                              (a, tokenText) => (a, tokenText))
+                    .Select(a => (a, stem: stemmer.Stem(a.tokenText)))
+                    .Select(a => (a, mini: stemmer.StemAggressive(a.Item1.tokenText)))
+                    .Select(a => (new Token(a.Item1.Item1.tokenText, a.Item1.stem, a.mini), a.Item1.Item1.a.range))
                     .ToList();
         }
 

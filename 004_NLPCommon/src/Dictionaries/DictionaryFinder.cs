@@ -79,9 +79,9 @@ namespace NLP.Common.Dictionaries
         public static string GetExactPattern(string entryText)
         {
             entryText = Regex.Escape(entryText).Replace("\\ ", " ");
-            var pattern = Regex.Replace(entryText, @"\b\w+\b", m_ => 
+            var pattern = Regex.Replace(entryText, @"\b\w+\b", word => 
             {
-                return Regex.Escape(m_.Value);
+                return Regex.Escape(word.Value);
             });
             pattern = Regex.Replace(pattern, @"\s+", @"\s+");
             return pattern;
@@ -91,9 +91,9 @@ namespace NLP.Common.Dictionaries
         {
             entryText = Regex.Escape(entryText).Replace("\\ ", " ");
             var stemmer = Stemmer.Get(language);
-            var pattern = Regex.Replace(entryText, @"\b\w+\b", m_ => 
+            var pattern = Regex.Replace(entryText, @"\b\w+\b", word => 
             {
-                var stems = stemmer.StemAll(m_.Value);
+                var stems = stemmer.StemAll(word.Value);
                 var ends = new List<string>();
                 foreach (var stem in stems)
                 {                    

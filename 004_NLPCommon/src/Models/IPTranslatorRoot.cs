@@ -239,11 +239,11 @@ namespace NLP.Common.Models
             {
                 if (force || !tm.IsLoaded)
                 {
-                    foreach (var (s, t, z) in TranslationMemoryUtils.Load(tm.Path, SourceLanguage, TargetLanguage))
+                    foreach (var (id, source, target) in TranslationMemoryUtils.Load(tm.Path, SourceLanguage, TargetLanguage))
                     {
-                        if (!string.IsNullOrWhiteSpace(t) && !string.IsNullOrWhiteSpace(z))
+                        if (!string.IsNullOrWhiteSpace(source) && !string.IsNullOrWhiteSpace(target))
                         {
-                            var seg = new Segment(tm.Path, s, t, z);
+                            var seg = new Segment(tm.Path, id, source, target);
 
                             lock (syncRoot)
                             {

@@ -323,12 +323,12 @@ public static class IPTranslatorRootSerializer
         {
             Font = format.Font?.ToString(),
             FontSize = format.FontSize ?? 0,
-            Subscript = format.Subscript != false ? 1 : 0,
-            Superscript = format.Superscript != false ? 1 : 0,
-            Bold = format.Bold != false ? 1 : 0,
-            Italic = format.Italic != false ? 1 : 0,
-            StrikedOut = format.StrikedOut != false ? 1 : 0,
-            Underlined = format.Underlined != false ? 1 : 0,
+            Subscript = format.Subscript ? 1 : 0,
+            Superscript = format.Superscript ? 1 : 0,
+            Bold = format.Bold ? 1 : 0,
+            Italic = format.Italic ? 1 : 0,
+            StrikedOut = format.StrikedOut ? 1 : 0,
+            Underlined = format.Underlined ? 1 : 0,
         };
     }
 

@@ -61,12 +61,12 @@ namespace NLP.Common.Models
 			{
 				string id = (string)xTu.Attribute("tuid") ?? $"{Guid.NewGuid()}";
 
-				string s = xTu.Elements("tuv").Where(x => (string)x.Attribute(XNamespace.Xml + "lang") == srcLang).Select(x => (string)x.Element("seg")).FirstOrDefault();
-				string t = xTu.Elements("tuv").Where(x => (string)x.Attribute(XNamespace.Xml + "lang") == trgLang).Select(x => (string)x.Element("seg")).FirstOrDefault();
+				string source = xTu.Elements("tuv").Where(x => (string)x.Attribute(XNamespace.Xml + "lang") == srcLang).Select(x => (string)x.Element("seg")).FirstOrDefault();
+				string target = xTu.Elements("tuv").Where(x => (string)x.Attribute(XNamespace.Xml + "lang") == trgLang).Select(x => (string)x.Element("seg")).FirstOrDefault();
 
-				if (!string.IsNullOrWhiteSpace(s) && !string.IsNullOrWhiteSpace(t))
+				if (!string.IsNullOrWhiteSpace(source) && !string.IsNullOrWhiteSpace(target))
 				{
-					yield return (id, s, t);
+					yield return (id, source, target);
 				}
 			}
 		}

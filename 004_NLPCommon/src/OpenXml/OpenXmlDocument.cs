@@ -56,9 +56,9 @@ namespace NLP.Common.OpenXml {
 
 		public static readonly XName pr_Relationships = pr_ns + "Relationships";
 		public static readonly XName pr_Relationship = pr_ns + "Relationship";
-		public static readonly XName pr_Id = (XName)"Id";
-		public static readonly XName pr_Target = (XName)"Target";
-		public static readonly XName pr_Type = (XName)"Type";
+		public static readonly XName pr_Id = "Id";
+		public static readonly XName pr_Target = "Target";
+		public static readonly XName pr_Type = "Type";
 
 		public static readonly XName pkg_part = pkg_ns + "part";
 		public static readonly XName pkg_name = pkg_ns + "name";
@@ -201,7 +201,7 @@ namespace NLP.Common.OpenXml {
 						if (font == "Symbol" && chr != null) {
 							sb.Append(ConvertSymbolToUnicode(chr));
 						} else {
-							sb.Append(unk);
+							sb.Append(unknownSymbol);
 						}
 					}
 				}
@@ -229,30 +229,30 @@ namespace NLP.Common.OpenXml {
 				if (!sb.ToString(start, sb.Length - start).Any(c => Char.GetUnicodeCategory(c) == UnicodeCategory.Surrogate)) {
 					return;
 				}
-				bool isb = false;
-				bool isi = false;
+				bool isBold = false;
+				bool isItalic = false;
 				for (int i = start; i < sb.Length; ++i) {
 					if (Char.IsWhiteSpace(sb[i])) continue;
 					if (sb[i] == 0xD835) {
 						if (i+1 >= sb.Length) continue;
 						var c1 = sb[i+1];
 						if (c1 < 0xDC00 || c1 > 0xDC9B) continue;
-						var rs = string.Format("{0}{1}", sb[i], c1);
+						var mathChar = string.Format("{0}{1}", sb[i], c1);
 						if (c1 >= 0xDC00 && c1 <= 0xDC33) {
-							isb = true; isi = false;
+							isBold = true; isItalic = false;
 						} else if (c1 >= 0xDC34 && c1 <= 0xDC67) {
-							isb = false; isi = true;
+							isBold = false; isItalic = true;
 						} else if (c1 >= 0xDC68 && c1 <= 0xDC9B) {
-							isb = true; isi = true;
+							isBold = true; isItalic = true;
 						}
 						sb.Remove(i, 2);
-						sb.Insert(i, rs.Normalize(NormalizationForm.FormKC));
+						sb.Insert(i, mathChar.Normalize(NormalizationForm.FormKC));
 					}
 				}
-				if(isb || isi) {
+				if(isBold || isItalic) {
 					format = format ?? new Format();
-					format.Bold = isb;
-					format.Italic = isi;
+					format.Bold = isBold;
+					format.Italic = isItalic;
 				}
 			} catch(Exception) {
 			}
@@ -275,7 +275,7 @@ namespace NLP.Common.OpenXml {
 			}
 		}
 
-		private static readonly string unk = "??";
+		private static readonly string unknownSymbol = "??";
 		private static string ConvertSymbolToUnicode(string chr) {
 			switch (chr) {
 				case "F07C": return "≃";// ASYMPTOTICALLY EQUAL TO
@@ -435,7 +435,7 @@ namespace NLP.Common.OpenXml {
 				case "F0C3": return "℘";// SCRIPT CAPITAL P, WEIERSTRASS ELLIPTIC FUNCTION
 				case "F0BB": return "≈";// ALMOST EQUAL TO
 				default:
-					return unk;
+					return unknownSymbol;
 			}
 		}
 
@@ -599,24 +599,24 @@ namespace NLP.Common.OpenXml {
 						xdoc.Root.Add(xrels);
 					}
 					var xrelBase = xrels.Descendants(pr_Relationships).First();
-					foreach (var rr in relatedParts.Keys) {
-						(var id, var type) = rr;
-						var xppt = relatedParts[(id, type)];
-						var name = xppt.Attribute(pkg_name).Value;
+					foreach (var relKey in relatedParts.Keys) {
+						(var id, var type) = relKey;
+						var xpart = relatedParts[(id, type)];
+						var name = xpart.Attribute(pkg_name).Value;
 						if (name.StartsWith("/word/")) {
-							string str = name.Substring("/word/".Length);
-							string s2 = Path.GetExtension(str);
-							string str2 = Path.GetFileNameWithoutExtension(str);
-							string str3 = Path.GetDirectoryName(str);
-							str = $"{str3}/{str2}-{count}-{rand:X}{s2}";
-							name = "/word/" + str;
-							xppt.Attribute(pkg_name).Value = name;
+							string target = name.Substring("/word/".Length);
+							string extension = Path.GetExtension(target);
+							string fileName = Path.GetFileNameWithoutExtension(target);
+							string directory = Path.GetDirectoryName(target);
+							target = $"{directory}/{fileName}-{count}-{rand:X}{extension}";
+							name = "/word/" + target;
+							xpart.Attribute(pkg_name).Value = name;
 							var xrel = new XElement(pr_Relationship,
-								new XAttribute("Id", id),
-								new XAttribute("Type", type),
-								new XAttribute("Target", str));
+								new XAttribute(pr_Id, id),
+								new XAttribute(pr_Type, type),
+								new XAttribute(pr_Target, target));
 							xrelBase.Add(xrel);
-							xdoc.Root.Add(xppt);
+							xdoc.Root.Add(xpart);
 						}
 					}
 				}

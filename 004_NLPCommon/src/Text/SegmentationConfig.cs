@@ -20,7 +20,7 @@ namespace NLP.Common.Text
 
     public class SegmentationRule
     {
-        public int Priority { get; set; } = 200;
+        public int Priority { get; set; } = SegmentationRuleSet.Priorities.Normal;
 
         /// <summary>
         /// Regular expression to break before.
@@ -39,7 +39,7 @@ namespace NLP.Common.Text
             return (Break ? '+' : '-') + $"'{BeforeBreak}'||'{AfterBreak}' ({Priority})";
         }
 
-        public static SegmentationRule Breaking(string beforeBreak, string afterBreak, int priority = 200)
+        public static SegmentationRule Breaking(string beforeBreak, string afterBreak, int priority = SegmentationRuleSet.Priorities.Normal)
         {
             return new SegmentationRule()
             {
@@ -50,7 +50,7 @@ namespace NLP.Common.Text
             };
         }
 
-        public static SegmentationRule NonBreaking(string beforeBreak, string afterBreak, int priority = 200)
+        public static SegmentationRule NonBreaking(string beforeBreak, string afterBreak, int priority = SegmentationRuleSet.Priorities.Normal)
         {
             return new SegmentationRule()
             {
@@ -68,7 +68,7 @@ namespace NLP.Common.Text
         /// <param name="caseSensitive"></param>
         /// <param name="priority"></param>
         /// <returns></returns>
-        public static IEnumerable<SegmentationRule> NonBreakingAbbrevation(string abbrevation, bool caseSensitive = false, int priority = 200)
+        public static IEnumerable<SegmentationRule> NonBreakingAbbrevation(string abbrevation, bool caseSensitive = false, int priority = SegmentationRuleSet.Priorities.Normal)
         {
             var parts = Regex.Split(abbrevation, @"(?<=\.)").Where(p => p.Length > 0).ToList();
             for (int i = 0; i < parts.Count; ++i)

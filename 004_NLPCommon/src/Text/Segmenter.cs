@@ -49,11 +49,11 @@ namespace NLP.Common.Text
 
             // Find all applicable rule sets - this creates an implicit order that might work depening on rule sets
 
-            foreach (var defaultRuleSet in ruleSets)
+            foreach (var ruleSet in ruleSets)
             {
-                if ((cultureInfo == null) || Regex.IsMatch(cultureInfo.Name, defaultRuleSet.Pattern, RegexOptions.IgnoreCase))
+                if ((cultureInfo == null) || Regex.IsMatch(cultureInfo.Name, ruleSet.Pattern, RegexOptions.IgnoreCase))
                 {
-                    rules.AddRange(defaultRuleSet.Rules);
+                    rules.AddRange(ruleSet.Rules);
                 }
             }
 
@@ -147,7 +147,7 @@ namespace NLP.Common.Text
 
             var mappings = doc.XPathSelectElements("java/object/void[@property='mappingRules']/void/object");
 
-            var i = 200; // prio (if none is set, than all these rules should be considered "normal", the should stay close most of the time)
+            var priority = SegmentationRuleSet.Priorities.Normal; // prio (if none is set, than all these rules should be considered "normal", the should stay close most of the time)
 
             foreach (var mapping in mappings)
             {
@@ -173,7 +173,7 @@ namespace NLP.Common.Text
                         BeforeBreak = beforeBreak,
                         AfterBreak = afterBreak,
                         Break = breakRule,
-                        Priority = i++
+                        Priority = priority++
                     };
 
                     ruleSet.Rules.Add(segRule);
@@ -237,17 +237,17 @@ namespace NLP.Common.Text
             // lower priority number and thus be applied before the more Spartanish
             // rules. This way for instance we avoid handling this as a sentence ending with "g." or
             // "g.." (which isn't correct after all).
-            foreach (var sr in orderedRules)
+            foreach (var rule in orderedRules)
             {
-                var regex = new Regex($"(?<={sr.BeforeBreak})(?={sr.AfterBreak})");
+                var regex = new Regex($"(?<={rule.BeforeBreak})(?={rule.AfterBreak})");
 
                 foreach (Match m in regex.Matches(text))
                 {
-                    if (sr.Break && !nobreaks.Contains(m.Index))
+                    if (rule.Break && !nobreaks.Contains(m.Index))
                     {
                         breaks.Add(m.Index);
                     }
-                    else if (!sr.Break && !breaks.Contains(m.Index))
+                    else if (!rule.Break && !breaks.Contains(m.Index))
                     {
                         nobreaks.Add(m.Index);
                     }
@@ -256,7 +256,7 @@ namespace NLP.Common.Text
 
             // Use the break indices to build takes from the words.
             var lastIndex = 0;
-            foreach (var idx in breaks.OrderBy(x_ => x_))
+            foreach (var idx in breaks.OrderBy(index => index))
             {
                 yield return text.Substring(lastIndex, idx - lastIndex);
                 lastIndex = idx;
@@ -289,24 +289,24 @@ namespace NLP.Common.Text
             // lower priority number and thus be applied before the more Spartanish
             // rules. This way for instance we avoid handling this as a sentence ending with "g." or
             // "g.." (which isn't correct after all).
-            foreach (var sr in orderedRules)
+            foreach (var rule in orderedRules)
             {
-                var regex = new Regex($"(?<={sr.BeforeBreak})(?={sr.AfterBreak})");
+                var regex = new Regex($"(?<={rule.BeforeBreak})(?={rule.AfterBreak})");
 
                 foreach (Match m in regex.Matches(text))
                 {
-                    if (sr.Break && !nobreaks.Contains(m.Index))
+                    if (rule.Break && !nobreaks.Contains(m.Index))
                     {
                         breaks.Add(m.Index);
                     }
-                    else if (!sr.Break && !breaks.Contains(m.Index))
+                    else if (!rule.Break && !breaks.Contains(m.Index))
                     {
                         nobreaks.Add(m.Index);
                     }
                 }
             }
 
-            return breaks.OrderBy(x_ => x_);
+            return breaks.OrderBy(index => index);
         }
     }
 }

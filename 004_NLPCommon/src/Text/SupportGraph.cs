@@ -16,7 +16,7 @@ namespace NLP.Common.Text
         public IReadOnlyDictionary<string, double> WordWeights { get; }
         public Stemmer Stemmer { get; }
         public HashSet<string> StopWords { get; }
-        private int cyles = 3;
+        private int cycles = 3;
 
         public SupportGraph(IEnumerable<(string id, string content)> sources, string sourceLanguage)
         {
@@ -31,8 +31,8 @@ namespace NLP.Common.Text
 
                 foreach (var source in sources)
                 {
-                    var id = source.Item1;
-                    var content = source.Item2;
+                    var id = source.id;
+                    var content = source.content;
                     try
                     {
                         var values = GetWords(content)//
@@ -52,7 +52,7 @@ namespace NLP.Common.Text
                 Log.Warning("No sourced to build support graph.");
             }
 
-            WordWeights = wordCounter.ToDictionary(kv => kv.Key, kv => Math.Pow((double)1 / (double)kv.Value, 0.7));
+            WordWeights = wordCounter.ToDictionary(kv => kv.Key, kv => Math.Pow(1.0 / kv.Value, 0.7));
             Edges = new ConcurrentDictionary<string, List<string>>();
             BuildEdges();
 
@@ -100,19 +100,19 @@ namespace NLP.Common.Text
 
                             var bestOthers = new SortedSet<(double score, string next)>();
 
-                            foreach (var oth in keys)
+                            foreach (var other in keys)
                             {
                                 try
                                 {
-                                    if (cur == oth)
+                                    if (cur == other)
                                         continue;
 
-                                    var othValue = Nodes[oth];
+                                    var otherWords = Nodes[other];
 
-                                    var score = ComputeScore(curSet, othValue);
+                                    var score = ComputeScore(curSet, otherWords);
                                     if (score > 0.001 && (bestOthers.Count < 20 || score > bestOthers.Min.score))
                                     {
-                                        bestOthers.Add((score, oth));
+                                        bestOthers.Add((score, other));
                                         if (bestOthers.Count > 20)
                                             bestOthers.Remove(bestOthers.Min);
                                     }
@@ -136,10 +136,10 @@ namespace NLP.Common.Text
             Task.WaitAll(tasks.ToArray());
         }
 
-        private double ComputeScore(HashSet<string> curSet, List<string> othValue)
+        private double ComputeScore(HashSet<string> curSet, List<string> otherWords)
         {
-            var shared = curSet.Intersect(othValue).ToList();
-            var newWords = othValue.Except(curSet).Distinct().ToList();
+            var shared = curSet.Intersect(otherWords).ToList();
+            var newWords = otherWords.Except(curSet).Distinct().ToList();
             var score = shared.Sum(w => WordWeights[w]) * Math.Exp(-0.05 * newWords.Count);
             return score;
         }
@@ -154,7 +154,7 @@ namespace NLP.Common.Text
             var candidates = Edges[id];
             var visited = new HashSet<string>() { id };
 
-            for (int cycle = 0; cycle < cyles; cycle++)
+            for (int cycle = 0; cycle < cycles; cycle++)
             {
                 var curSet = new HashSet<string>(cur.Where(s => !Regex.IsMatch(s, @"^\w*\d+\w*$")));
                 curSet.ExceptWith(StopWords);
@@ -163,19 +163,19 @@ namespace NLP.Common.Text
                 {
                     double optScore = 0;
                     string opt = "";
-                    foreach (var ed in Edges[id])
+                    foreach (var neighbour in Edges[id])
                     {
-                        if (!visited.Contains(ed))
+                        if (!visited.Contains(neighbour))
                         {
-                            var c = getConfidence(ed);
-                            if (c <= 0)
+                            var confidence = getConfidence(neighbour);
+                            if (confidence <= 0)
                                 continue;
-                            var edVal = Nodes[ed];
-                            var score = ComputeScore(curSet, edVal) * c;
+                            var neighbourWords = Nodes[neighbour];
+                            var score = ComputeScore(curSet, neighbourWords) * confidence;
                             if (score > optScore)
                             {
                                 optScore = score;
-                                opt = ed;
+                                opt = neighbour;
                             }
                         }
                     }

@@ -9,7 +9,7 @@ namespace NLP.Common.Models.Xml
     #region Dto
 
     [Serializable]
-    [XmlRoot("GarraNor-IPTranslator")]
+    [XmlRoot(IPTranslatorRoot.IPTranslatorRootElementName)]
     public class IPTranslatorRootXml
     {
         [XmlAttribute("DocumentId")]

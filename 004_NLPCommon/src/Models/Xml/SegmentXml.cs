@@ -40,8 +40,8 @@ namespace NLP.Common.Models.Xml
                     }
                     return SourceRangesXml.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(r =>
                     {
-                        var redigits = r.Split(new char[] { '-' });
-                        return new TextRange(Int32.Parse(redigits[0]), Int32.Parse(redigits[1]));
+                        var parts = r.Split(new char[] { '-' });
+                        return new TextRange(Int32.Parse(parts[0]), Int32.Parse(parts[1]));
                     }).ToList();
                 }
                 catch (Exception)
@@ -84,8 +84,8 @@ namespace NLP.Common.Models.Xml
                     return TargetRangesXml.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
                         .Select(r =>
                         {
-                            var redigits = r.Split(new char[] { '-' });
-                            return new TextRange(Int32.Parse(redigits[0]), Int32.Parse(redigits[1]));
+                            var parts = r.Split(new char[] { '-' });
+                            return new TextRange(Int32.Parse(parts[0]), Int32.Parse(parts[1]));
                         }).ToList();
                 }
                 catch (Exception)
