@@ -25,7 +25,7 @@ namespace IPTranslator.Client
             System.Threading.CancellationToken cancel = default(System.Threading.CancellationToken)
         )
         {
-            var r = new Contracts.Actions.Align.Request()
+            var request = new Contracts.Actions.Align.Request()
             {
                 DocumentRef = documentRef,
                 Model = model,
@@ -36,7 +36,7 @@ namespace IPTranslator.Client
                 Options = options ?? new AlignOptions(),
             };
 
-            var resp = await Align(r, cancel);
+            var resp = await Align(request, cancel);
             return resp.Alignment;
         }
 
@@ -51,7 +51,7 @@ namespace IPTranslator.Client
             System.Threading.CancellationToken cancel = default(System.Threading.CancellationToken)
         )
         {
-            var r = new Contracts.Actions.Translate.Request()
+            var request = new Contracts.Actions.Translate.Request()
             {
                 DocumentRef = documentRef,
                 Model = model,
@@ -62,7 +62,7 @@ namespace IPTranslator.Client
                 Options = options ?? new TranslateOptions(),
             };
 
-            var resp = await Translate(r, cancel);
+            var resp = await Translate(request, cancel);
             return resp.Translations;
         }
 

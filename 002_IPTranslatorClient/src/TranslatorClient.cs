@@ -85,8 +85,7 @@ namespace IPTranslator.Client
             var responseEnvelope = await RequestHandler.Send(requestEnvelope, cancel);
             Log.Information("Reponse to Cancel {@Code}, {@ComputeTimeSec}, {@TripTimeSec}", responseEnvelope.Code, responseEnvelope.ComputeTimeSec, responseEnvelope.TripTimeSec);
             ThrowOnError(responseEnvelope);
-            var response = responseEnvelope.Cancel;
-            return response;
+            return responseEnvelope.Cancel;
         }
 
         public async Task<PingAction.Response> Ping(PingAction.Request request, CancellationToken cancel = default)
@@ -96,8 +95,7 @@ namespace IPTranslator.Client
             var responseEnvelope = await RequestHandler.Send(requestEnvelope, cancel);
             Log.Information("Reponse to Ping {@Code}, {@ComputeTimeSec}, {@TripTimeSec}", responseEnvelope.Code, responseEnvelope.ComputeTimeSec, responseEnvelope.TripTimeSec);
             ThrowOnError(responseEnvelope);
-            var response = responseEnvelope.Ping;
-            return response;
+            return responseEnvelope.Ping;
         }
 
         public async Task<GetApiKeyAction.Response> GetApiKey(GetApiKeyAction.Request request, CancellationToken cancel = default)
@@ -107,8 +105,7 @@ namespace IPTranslator.Client
             var responseEnvelope = await RequestHandler.Send(requestEnvelope, cancel);
             Log.Information("Reponse to GetApiKey {@Code}, {@ComputeTimeSec}, {@TripTimeSec}", responseEnvelope.Code, responseEnvelope.ComputeTimeSec, responseEnvelope.TripTimeSec);
             ThrowOnError(responseEnvelope);
-            var response = responseEnvelope.GetApiKey;
-            return response;
+            return responseEnvelope.GetApiKey;
         }
 
         public async Task<JoinAction.Response> Join(JoinAction.Request request, CancellationToken cancel = default)
@@ -118,8 +115,7 @@ namespace IPTranslator.Client
             var responseEnvelope = await RequestHandler.Send(requestEnvelope, cancel);
             Log.Information("Reponse to Join {@Code}, {@ComputeTimeSec}, {@TripTimeSec}", responseEnvelope.Code, responseEnvelope.ComputeTimeSec, responseEnvelope.TripTimeSec);
             ThrowOnError(responseEnvelope);
-            var response = responseEnvelope.Join;
-            return response;
+            return responseEnvelope.Join;
         }
 
         public async Task<UpdateAction.Response> Update(UpdateAction.Request request, CancellationToken cancel = default)
@@ -129,8 +125,7 @@ namespace IPTranslator.Client
             var responseEnvelope = await RequestHandler.Send(requestEnvelope, cancel);
             Log.Information("Reponse to Update {@Code}, {@ComputeTimeSec}, {@TripTimeSec}", responseEnvelope.Code, responseEnvelope.ComputeTimeSec, responseEnvelope.TripTimeSec);
             ThrowOnError(responseEnvelope);
-            var response = responseEnvelope.Update;
-            return response;
+            return responseEnvelope.Update;
         }
 
         public async Task<AlignAction.Response> Align(AlignAction.Request request, CancellationToken cancel = default)
@@ -142,8 +137,7 @@ namespace IPTranslator.Client
                 var responseEnvelope = await RequestHandler.Send(requestEnvelope, cancel);
                 Log.Information("Reponse to Align {@Code}, {@ComputeTimeSec}, {@TripTimeSec}", responseEnvelope.Code, responseEnvelope.ComputeTimeSec, responseEnvelope.TripTimeSec);
                 ThrowOnError(responseEnvelope);
-                var response = responseEnvelope.Align;
-                return response;
+                return responseEnvelope.Align;
             }
             catch (OperationCanceledException)
             {
@@ -162,8 +156,7 @@ namespace IPTranslator.Client
                 var responseEnvelope = await RequestHandler.Send(requestEnvelope, cancel);
                 Log.Information("Reponse to Translate {@Code}, {@ComputeTimeSec}, {@TripTimeSec}", responseEnvelope.Code, responseEnvelope.ComputeTimeSec, responseEnvelope.TripTimeSec);
                 ThrowOnError(responseEnvelope);
-                var response = responseEnvelope.Translate;
-                return response;
+                return responseEnvelope.Translate;
             }
             catch (OperationCanceledException)
             {
@@ -182,8 +175,7 @@ namespace IPTranslator.Client
                 var responseEnvelope = await RequestHandler.Send(requestEnvelope, cancel);
                 Log.Information("Reponse to Capture {@Code}, {@ComputeTimeSec}, {@TripTimeSec}", responseEnvelope.Code, responseEnvelope.ComputeTimeSec, responseEnvelope.TripTimeSec);
                 ThrowOnError(responseEnvelope);
-                var response = responseEnvelope.Capture;
-                return response;
+                return responseEnvelope.Capture;
             }
             catch (OperationCanceledException)
             {
@@ -198,8 +190,7 @@ namespace IPTranslator.Client
             var responseEnvelope = await RequestHandler.Send(requestEnvelope, cancel);
             Log.Information("Reponse to Usage {@Code}, {@ComputeTimeSec}, {@TripTimeSec}", responseEnvelope.Code, responseEnvelope.ComputeTimeSec, responseEnvelope.TripTimeSec);
             ThrowOnError(responseEnvelope);
-            var response = responseEnvelope.Usage;
-            return response;
+            return responseEnvelope.Usage;
         }
 
         private async Task TryCancel(Guid requestId)
