@@ -64,7 +64,7 @@ namespace IPTranslator.Client.UI.AzureAD
 
         public AzureADAuth(ILogger logger)
         {
-            ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = TlsVersion.Current;
 
             Logger = logger ?? Serilog.Log.Logger ?? new LoggerConfiguration().CreateLogger();
 
@@ -98,7 +98,7 @@ namespace IPTranslator.Client.UI.AzureAD
         {
             try
             {
-                ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = TlsVersion.Current;
 
                 var accounts = await PublicClientApp.GetAccountsAsync();
                 return await PublicClientApp.AcquireTokenSilent(ApiScopes, GetAccountByPolicy(accounts, PolicySignUpSignIn)).ExecuteAsync();
@@ -123,12 +123,10 @@ namespace IPTranslator.Client.UI.AzureAD
 
         private async Task<AuthenticationResult> AcquireTokenInteractive(IntPtr window)
         {
-            var app = PublicClientApp;
-
             try
             {
-                ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
-                return await (app as PublicClientApplication).AcquireTokenInteractive(ApiScopes).WithParentActivityOrWindow(window).ExecuteAsync();
+                ServicePointManager.SecurityProtocol = TlsVersion.Current;
+                return await PublicClientApp.AcquireTokenInteractive(ApiScopes).WithParentActivityOrWindow(window).ExecuteAsync();
             }
             catch (MsalException ex)
             {
@@ -136,7 +134,7 @@ namespace IPTranslator.Client.UI.AzureAD
                 {
                     try
                     {
-                        return await (app as PublicClientApplication).AcquireTokenInteractive(ApiScopes).WithParentActivityOrWindow(window).WithPrompt(Prompt.SelectAccount).WithB2CAuthority(AuthorityResetPassword).ExecuteAsync();
+                        return await PublicClientApp.AcquireTokenInteractive(ApiScopes).WithParentActivityOrWindow(window).WithPrompt(Prompt.SelectAccount).WithB2CAuthority(AuthorityResetPassword).ExecuteAsync();
                     }
                     catch (Exception ex2)
                     {
@@ -216,9 +214,8 @@ namespace IPTranslator.Client.UI.AzureAD
             s = s.Replace('-', '+').Replace('_', '/');
             s = s.PadRight(s.Length + (4 - s.Length % 4) % 4, '=');
             var byteArray = Convert.FromBase64String(s);
-            var count = byteArray.Count();
 
-            return System.Text.Encoding.UTF8.GetString(byteArray, 0, count);
+            return System.Text.Encoding.UTF8.GetString(byteArray);
         }
     }
 }

@@ -203,12 +203,12 @@ internal class TranslatorController
 			if (State == null)
 				return;
 
-			var t = response.Translations.FirstOrDefault();
-			if (t?.TargetText is null || string.IsNullOrEmpty(t.TargetText))
+			var translation = response.Translations.FirstOrDefault();
+			if (translation?.TargetText is null || string.IsNullOrEmpty(translation.TargetText))
 				return;
 
-			State.Segment = State.Segment!.UpdateTranslation(t!.TargetText!, t.SourceRanges.Cast<TextRange>().ToList(),
-				t.TargetRanges.Cast<TextRange>().ToList(), t.QuantizedAlignmentScore.ToArray(), Stage.Machine);
+			State.Segment = State.Segment!.UpdateTranslation(translation!.TargetText!, translation.SourceRanges.Cast<TextRange>().ToList(),
+				translation.TargetRanges.Cast<TextRange>().ToList(), translation.QuantizedAlignmentScore.ToArray(), Stage.Machine);
 		}
 		catch (OperationCanceledException)
 		{
@@ -277,12 +277,12 @@ internal class TranslatorController
 			if (State == null)
 				return;
 
-			var a = response.Alignment;
-			if (a == null)
+			var alignment = response.Alignment;
+			if (alignment == null)
 				return;
 
-			State.Segment = State.Segment!.UpdateTranslation(a.TargetText!, a.SourceRanges.Cast<TextRange>().ToList(),
-				a.TargetRanges.Cast<TextRange>().ToList(), a.QuantizedAlignmentScore.ToArray(), null);
+			State.Segment = State.Segment!.UpdateTranslation(alignment.TargetText!, alignment.SourceRanges.Cast<TextRange>().ToList(),
+				alignment.TargetRanges.Cast<TextRange>().ToList(), alignment.QuantizedAlignmentScore.ToArray(), null);
 		}
 		catch (OperationCanceledException)
 		{
@@ -334,7 +334,7 @@ internal class TranslatorController
 			var segId = State.Segment.SegId;
 			var model = State.Model?.Name;
 			var sourceLanguage = State.Model?.SourceLanguage;
-			var taretLanguage = State.Model?.TargetLanguage;
+			var targetLanguage = State.Model?.TargetLanguage;
 			var timeout = TimeSpan.FromSeconds(10);
 
 			Task.Run(async () =>
@@ -347,12 +347,12 @@ internal class TranslatorController
 						Job = job,
 						Model = model,
 						SourceLanguage = sourceLanguage,
-						TargetLanguage = taretLanguage,
+						TargetLanguage = targetLanguage,
 						Options = new CaptureOptions
 						{
 							Dictionary = dict.ToList(),
 							CompletionUnit = CompletionUnit.Word,
-							DecoderOptions = Options.GetOptions(taretLanguage).ToList()
+							DecoderOptions = Options.GetOptions(targetLanguage).ToList()
 						}
 					};
 					var client = ClientFactory.Create();
@@ -497,12 +497,11 @@ internal class TranslatorController
 			if (State == null)
 				return null;
 
-			var result = response.Translations
+			return response.Translations
 				.Where(t => t.Score >= wordThreshold)
 				.Select(t => t.TargetText!.Substring(t.TargetTextPastIndex).TrimEnd())
 				.Distinct()
 				.ToList();
-			return result;
 		}
 		catch (OperationCanceledException)
 		{

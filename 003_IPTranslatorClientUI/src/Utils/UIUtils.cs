@@ -7,7 +7,7 @@ namespace IPTranslator.Client.UI.Utils
 {
     public static class UIUtils
     {
-        public static string Ellipis(this string text, int maxLength)
+        public static string Ellipsis(this string text, int maxLength)
         {
             if (text.Length > maxLength)
             {

@@ -47,10 +47,10 @@ namespace IPTranslator.Client.UI.Views
                 .ThenBy(a => a.Entry.TargetText)
                 .ThenBy(a => a.Entry.IsLiteral)
                 .GroupBy(a => a.Entry)
-                .Select(grps => new ActiveEntry
+                .Select(group => new ActiveEntry
                 {
-                    Entry = grps.Key,
-                    IsMatch = grps.Any(g => g.IsMatch)
+                    Entry = group.Key,
+                    IsMatch = group.Any(g => g.IsMatch)
                 })
                 .ToList();
 

@@ -32,7 +32,7 @@ namespace IPTranslator.Client.UI.Views
         /// <summary>
         /// Trigger the auto-translation
         /// </summary>
-        public void SetNextSegement(int current, int total, DocumentRef documentRef, Segment segment, ModelInfo? model, SegmentContext context, IReadOnlyList<DictionaryEntry>? dictionary  = null)
+        public void SetNextSegment(int current, int total, DocumentRef documentRef, Segment segment, ModelInfo? model, SegmentContext context, IReadOnlyList<DictionaryEntry>? dictionary  = null)
         {
             Current = current;
             Total = total;

@@ -172,7 +172,7 @@ namespace IPTranslator.Client.UI.Views
             this.HandleTextChanged();
         }
 
-        private DateTime _lastInput;
+        private DateTime lastInput;
 
         private void Text_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -181,7 +181,7 @@ namespace IPTranslator.Client.UI.Views
                 return;
             }
 
-            this._lastInput = DateTime.Now;
+            this.lastInput = DateTime.Now;
 
             _ = Task.Run(async () =>
             {
@@ -189,7 +189,7 @@ namespace IPTranslator.Client.UI.Views
 
                 this.Dispatcher.Invoke(() =>
                 {
-                    if (this._lastInput.AddMilliseconds(3000) < DateTime.Now)
+                    if (this.lastInput.AddMilliseconds(3000) < DateTime.Now)
                     {
                         this.HandleTextChanged();
                     }
