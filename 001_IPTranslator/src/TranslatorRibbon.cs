@@ -198,10 +198,10 @@ namespace IPTranslator
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             }
 
-            await UIUtils.SafeUIAction((Func<Task>)(async () =>
+            await UIUtils.SafeUIAction(async () =>
             {
                 await Globals.ThisAddIn.DocumentControllerManager.SetTranslationMode(translationModeToggleButton2.Checked);
-            }));
+            });
         }
 
         private void modelGallery_Click(object sender, RibbonControlEventArgs e)
@@ -211,7 +211,7 @@ namespace IPTranslator
 
         private void OnModelGallerySelectionChanged()
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 if (modelGallery.SelectedItem != null)
                 {
@@ -223,33 +223,33 @@ namespace IPTranslator
                 }
 
                 Globals.ThisAddIn.DocumentControllerManager.SelectModel(modelGallery.SelectedItem?.Tag as string);
-            }));
+            });
         }
 
         private void toggleTranslatorPopupToggleButton_Click(object sender, RibbonControlEventArgs e)
         {
             bool show = !toggleTranslatorPopupToggleButton.Checked;
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.ShowTranslatorPopup(show);
-            }), errorMessage: "Failed to show/hide translator popup.");
+            }, errorMessage: "Failed to show/hide translator popup.");
         }
 
         private void toggleDictionaryTaskPaneToggleButton_Click(object sender, RibbonControlEventArgs e)
         {
             bool show = toggleDictionaryTaskPaneToggleButton.Checked;
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.ShowDictionaryTaskPane(show);
-            }), errorMessage: "Failed to show/hide dictionary task pane.");
+            }, errorMessage: "Failed to show/hide dictionary task pane.");
         }
 
         private void prepareButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.PrepareDocument();
-            }), errorMessage: "Failed to prepare document for translation.");
+            }, errorMessage: "Failed to prepare document for translation.");
         }
 
         private void finalizeButton_Click(object sender, RibbonControlEventArgs e)
@@ -257,135 +257,135 @@ namespace IPTranslator
             if (!UIUtils.ConfirmUIAction("Finalizing the document will remove all additional information from the document, such as the text in the source language. Continue?"))
                 return;
 
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.FinalizeDocument();
-            }), errorMessage: "Failed to finalized document.");
+            }, errorMessage: "Failed to finalized document.");
         }
 
         private void makeSegmentButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.MakeSegment();
-            }), null, null, true);
+            }, null, null, true);
         }
 
         private void removeSegmentButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.RemoveSegment();
-            }), null, null, true);
+            }, null, null, true);
         }
 
         private void exportSegmentsButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.ExportSegments();
-            }), errorMessage: "Failed to exports segments.");
+            }, errorMessage: "Failed to exports segments.");
         }
 
         private void groupIPTranslator_DialogLauncherClick(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 var clientConfig = Globals.ThisAddIn.ServiceProvider.GetRequiredService<ClientConfig>();
                 int activeWindowHwnd = Globals.ThisAddIn.Application.ActiveWindow.Hwnd;
 
                 Globals.ThisAddIn.SaveClientConfig();
-            }));
+            });
         }
 
         private void aboutButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 int activeWindowHwnd = Globals.ThisAddIn.Application.ActiveWindow.Hwnd;
                 AboutPopup aboutPopup = new AboutPopup();
                 aboutPopup.ShowDialog(NativeWindow.FromHandle(new IntPtr(activeWindowHwnd)));
-            }));
+            });
         }
 
         private void rebuildAlignmentsButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.RebuildAlignments();
-            }), errorMessage: "Rebuilding alignments failed.");
+            }, errorMessage: "Rebuilding alignments failed.");
         }
 
         private void exportXmlButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.ExportXml();
-            }), errorMessage: "Exporting XML failed.");
+            }, errorMessage: "Exporting XML failed.");
         }
 
         private void importCsvButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.ImportSegments();
-            }), errorMessage: "Importing segments failed.");
+            }, errorMessage: "Importing segments failed.");
         }
 
         private void exportTmxButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.ExportTmx();
-            }), errorMessage: "Exporting TMX failed.");
+            }, errorMessage: "Exporting TMX failed.");
         }
 
         private void importTmxButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.ImportTmx();
-            }), errorMessage: "Importing TMX failed.");
+            }, errorMessage: "Importing TMX failed.");
         }
 
         private void manageTmxButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.ManageTmx();
-            }), errorMessage: "Managing TMX failed.");
+            }, errorMessage: "Managing TMX failed.");
         }
 
         private void approveMachineTranslationButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.ApproveMachineTranslation();
-            }), errorMessage: "Approving machine translation failed.");
+            }, errorMessage: "Approving machine translation failed.");
         }
 
         private void disapproveMachineTranslationButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.DisapproveMachineTranslation();
-            }), errorMessage: "Disapproving machine translation failed.");
+            }, errorMessage: "Disapproving machine translation failed.");
         }
 
         private void substituteInlineButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.SubstituteInlineShapes();
-            }), errorMessage: "Failed to substitute inline shapes / formulas.");
+            }, errorMessage: "Failed to substitute inline shapes / formulas.");
         }
 
         private void unsubstituteInlineButton_Click(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.UnsubstituteInlineShapes();
-            }), errorMessage: "Failed to back-substitute inline shapes / formulas.");
+            }, errorMessage: "Failed to back-substitute inline shapes / formulas.");
         }
 
         private async void signInButton_Click(object sender, RibbonControlEventArgs e)
@@ -395,10 +395,10 @@ namespace IPTranslator
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             }
 
-            await UIUtils.SafeUIAction((Func<Task>)(async () =>
+            await UIUtils.SafeUIAction(async () =>
             {
                 await Globals.ThisAddIn.SignIn();
-            }), "Failed to sign in.");
+            }, "Failed to sign in.");
         }
 
         private async void signOutButton_Click(object sender, RibbonControlEventArgs e)
@@ -408,10 +408,10 @@ namespace IPTranslator
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             }
 
-            await UIUtils.SafeUIAction((Func<Task>)(async () =>
+            await UIUtils.SafeUIAction(async () =>
             {
                 await Globals.ThisAddIn.SignOut();
-            }), "Failed to sign out.");
+            }, "Failed to sign out.");
         }
 
         private async void viewUsageButton_Click(object sender, RibbonControlEventArgs e)
@@ -421,10 +421,10 @@ namespace IPTranslator
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             }
 
-            await UIUtils.SafeUIAction((Func<Task>)(async () =>
+            await UIUtils.SafeUIAction(async () =>
             {
                 await Globals.ThisAddIn.ViewUsage();
-            }), "Failed to view usage.");
+            }, "Failed to view usage.");
         }
 
         private async void getApiKeyButton_Click(object sender, RibbonControlEventArgs e)
@@ -434,11 +434,11 @@ namespace IPTranslator
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             }
 
-            await UIUtils.SafeUIAction((Func<Task>)(async () =>
+            await UIUtils.SafeUIAction(async () =>
             {
                 await Globals.ThisAddIn.GetApiKey(Globals.ThisAddIn.Application.ActiveWindow.Hwnd);
                 UpdateClientConfig(Globals.ThisAddIn.GetClientConfig());
-            }), "Failed to get API key.");
+            }, "Failed to get API key.");
         }
 
         private async void removeApiKeyButton_Click(object sender, RibbonControlEventArgs e)
@@ -448,20 +448,20 @@ namespace IPTranslator
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             }
 
-            await UIUtils.SafeUIAction((Func<Task>)(async () =>
+            await UIUtils.SafeUIAction(async () =>
             {
                 await Globals.ThisAddIn.RemoveApiKey(Globals.ThisAddIn.Application.ActiveWindow.Hwnd);
                 UpdateClientConfig(Globals.ThisAddIn.GetClientConfig());
                 await Globals.ThisAddIn.DocumentControllerManager.SetTranslationMode(false);
-            }), "Failed to remove API key.");
+            }, "Failed to remove API key.");
         }
 
         private void customRefEditBox_TextChanged(object sender, RibbonControlEventArgs e)
         {
-            UIUtils.SafeUIAction((Action)(() =>
+            UIUtils.SafeUIAction(() =>
             {
                 Globals.ThisAddIn.DocumentControllerManager.SetCustomRef(customRefEditBox.Text);
-            }), errorMessage: "Failed to set custom ref.");
+            }, errorMessage: "Failed to set custom ref.");
         }
 
         private void accountGallery_ButtonClick(object sender, RibbonControlEventArgs e)
