@@ -228,7 +228,7 @@ namespace IPTranslator.Utils
         return false;
       }
 
-      Dictionary<string, Row> problemKVs = new Dictionary<string, Row>();
+      Dictionary<string, Row> substitutionRows = new Dictionary<string, Row>();
       List<string> errors = new List<string>();
 
       //Collect substitution table rows and extract keys
@@ -242,7 +242,7 @@ namespace IPTranslator.Utils
 
         if (keyExactRegex.Match(key).Success)
         {
-          problemKVs[key] = row;
+          substitutionRows[key] = row;
         }
         else
         {
@@ -266,7 +266,7 @@ namespace IPTranslator.Utils
         }
 
         var pairs = new Dictionary<string, OpenXmlDocument>();
-        var tbl_rows = new List<Row>();
+        var tableRows = new List<Row>();
 
         try
         {
@@ -282,7 +282,7 @@ namespace IPTranslator.Utils
           {
             var key = invocation.Value;
 
-            if (!problemKVs.ContainsKey(key))
+            if (!substitutionRows.ContainsKey(key))
             {
               errors.Add($"Could not find key {key} in substitution table.");
               continue;
@@ -292,11 +292,11 @@ namespace IPTranslator.Utils
             rng.Find.Execute(key, Forward: true, Wrap: WdFindWrap.wdFindStop);
             rng.ContentControls.Add(WdContentControlType.wdContentControlText).Tag = key;
 
-            var row = problemKVs[key];
-            var text2 = row.Cells[2].Range.WordOpenXML;
-            var doc = new OpenXmlDocument(text2);
+            var row = substitutionRows[key];
+            var rowXml = row.Cells[2].Range.WordOpenXML;
+            var doc = new OpenXmlDocument(rowXml);
             pairs.Add(key, doc);
-            tbl_rows.Add(row);
+            tableRows.Add(row);
           }
 
         } catch (Exception e)
@@ -307,22 +307,22 @@ namespace IPTranslator.Utils
         }
 
         try {
-          var txtpar = par.Range.WordOpenXML;
-          var oxdoc = new OpenXmlDocument(txtpar);
+          var paragraphXml = par.Range.WordOpenXML;
+          var oxdoc = new OpenXmlDocument(paragraphXml);
 
           if (!oxdoc.Unsubstitute(pairs, x => x.Name == w_contentControl, x => (string)x.Element(w_contentControlProps)?.Element(w_tag)?.Attribute(w_ns + "val"))) {
             throw new Exception($"Failed to read contents for key(s) from substitution table.");
           }
 
-          txtpar = oxdoc.ToString();
-          ReplaceParagraph(document, par, txtpar);
+          paragraphXml = oxdoc.ToString();
+          ReplaceParagraph(document, par, paragraphXml);
 
           foreach (var key in pairs.Keys)
           {
-            problemKVs.Remove(key);
+            substitutionRows.Remove(key);
           }
 
-          foreach (var row in tbl_rows)
+          foreach (var row in tableRows)
           {
             row.Delete();
           }
@@ -336,12 +336,12 @@ namespace IPTranslator.Utils
           // Remove invalid rows from collection
           foreach (var key in pairs.Keys)
           {
-            problemKVs.Remove(key);
+            substitutionRows.Remove(key);
           }
         }
       }
 
-      foreach (var key in problemKVs.Keys)
+      foreach (var key in substitutionRows.Keys)
       {
         errors.Add($"Could not find key {key} in document.");
       }
@@ -403,9 +403,9 @@ namespace IPTranslator.Utils
       foreach (Paragraph par in document.Paragraphs)
       {
         var text = par.Range.Text;
-        foreach (Match matches in keyRegex.Matches(text))
+        foreach (Match match in keyRegex.Matches(text))
         {
-          count = Math.Max(int.Parse(matches.Groups["num"].Value), count);
+          count = Math.Max(int.Parse(match.Groups["num"].Value), count);
         }
       }
       return count;
@@ -416,9 +416,9 @@ namespace IPTranslator.Utils
     /// </summary>
     private static bool IsAboutEqual(Range range1, Range range2)
     {
-      var start_diff = range1.Start - range2.Start;
-      var end_diff = range1.End - range2.End;
-      return Math.Abs(start_diff) <= 1 && Math.Abs(end_diff) <= 1;
+      var startDiff = range1.Start - range2.Start;
+      var endDiff = range1.End - range2.End;
+      return Math.Abs(startDiff) <= 1 && Math.Abs(endDiff) <= 1;
     }
 
     private static string GetCleanText(Range range)
