@@ -9,9 +9,9 @@ namespace NLP.Common.Text
         /// The cost of two unmatched character runs: half a unit for each character of either run,
         /// so a substituted character costs one unit and an inserted or dropped one half a unit.
         /// </summary>
-        private static double ComputeDiff(IEnumerable<char> qry, IEnumerable<char> key)
+        private static double ComputeDiff(IEnumerable<char> query, IEnumerable<char> key)
         {
-            return (qry.Count() + key.Count()) / 2.0;
+            return (query.Count() + key.Count()) / 2.0;
         }
     }
 }

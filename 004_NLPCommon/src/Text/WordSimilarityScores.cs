@@ -7,39 +7,39 @@ namespace NLP.Common.Text
     {
         const double alphaWgtDiff = 0.22314355131420976;
 
-        public static double WeightedDifferenceScore(string qry_word, string key_word)
+        public static double WeightedDifferenceScore(string query, string key)
         {
 
-            int qry_i = 0;
-            int key_j = 0;
-            double totalIdiff = 0;
-            while (qry_i < qry_word.Length && key_j < key_word.Length)
+            int queryIndex = 0;
+            int keyIndex = 0;
+            double totalDiff = 0;
+            while (queryIndex < query.Length && keyIndex < key.Length)
             {
-                if (qry_word[qry_i] == key_word[key_j])
+                if (query[queryIndex] == key[keyIndex])
                 {
-                    qry_i++;
-                    key_j++;
+                    queryIndex++;
+                    keyIndex++;
                 }
                 else
                 {
                     var maxDistQry = 3;
                     var maxDistKey = 3;
 
-                    var cands = Enumerable.Range(0, maxDistQry)
-                        .Where(ii => qry_i + ii < qry_word.Length)
+                    var candidates = Enumerable.Range(0, maxDistQry)
+                        .Where(ii => queryIndex + ii < query.Length)
                         .SelectMany(ii => Enumerable.Range(0, maxDistKey), (ii, jj) => new { ii, jj })
-                        .Where(a => key_j + a.jj < key_word.Length)
+                        .Where(a => keyIndex + a.jj < key.Length)
                         .OrderBy(a => a.ii + a.jj)
                         .Select(a => (a.ii, a.jj));
 
                     bool found = false;
-                    foreach (var cand in cands)
+                    foreach (var candidate in candidates)
                     {
-                        if (qry_word[qry_i + cand.ii] == key_word[key_j + cand.jj])
+                        if (query[queryIndex + candidate.ii] == key[keyIndex + candidate.jj])
                         {
-                            totalIdiff += ComputeDiff(qry_word.Skip(qry_i).Take(cand.ii), key_word.Skip(key_j).Take(cand.jj));
-                            qry_i += cand.ii + 1;
-                            key_j += cand.jj + 1;
+                            totalDiff += ComputeDiff(query.Skip(queryIndex).Take(candidate.ii), key.Skip(keyIndex).Take(candidate.jj));
+                            queryIndex += candidate.ii + 1;
+                            keyIndex += candidate.jj + 1;
                             found = true;
                             break;
                         }
@@ -47,17 +47,17 @@ namespace NLP.Common.Text
 
                     if (!found)
                     {
-                        if (qry_i + maxDistQry <= qry_word.Length && key_j + maxDistKey <= key_word.Length)
+                        if (queryIndex + maxDistQry <= query.Length && keyIndex + maxDistKey <= key.Length)
                             return 0;
                         break;
                     }
                 }
             }
-            if (qry_i < qry_word.Length || key_j < key_word.Length)
+            if (queryIndex < query.Length || keyIndex < key.Length)
             {
-                totalIdiff += ComputeDiff(qry_word.Skip(qry_i), key_word.Skip(key_j));
+                totalDiff += ComputeDiff(query.Skip(queryIndex), key.Skip(keyIndex));
             }
-            return Math.Exp(-alphaWgtDiff * totalIdiff);
+            return Math.Exp(-alphaWgtDiff * totalDiff);
         }
     }
 }
